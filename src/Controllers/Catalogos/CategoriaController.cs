@@ -1,0 +1,227 @@
+using Indicadores.Models;
+using Indicadores.Models.Catalogos;
+using Indicadores.Models.Extensions;
+using Indicadores.Models.JsonDataTable;
+using Indicadores.Models.Sistema;
+using Indicadores.Models.SistemaPostgreSql;
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.Owin;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using static System.Net.WebRequestMethods;
+
+namespace Indicadores.Controllers.Catalogos
+{
+    public class CategoriaController : Controller
+    {
+        ApplicationDbConext db = new ApplicationDbConext();
+        Bitacora bitacora = new Bitacora();
+        [Autorizacion]
+        public ActionResult Inicio()
+        {
+            return View();
+        }
+        [HttpPost]
+        public JsonResult Borra(int id)
+        {
+            string textItem = "";
+            try
+            {
+                CatCategoria catCategoria = db.CatCategorias.Find(id);
+                catCategoria.activo = false;
+                db.Entry(catCategoria).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = User.Identity.GetIdLogin();
+                bitacora.sentencia = "id categoria:" + id.ToString();
+                bitacora.componente = "Borracategoria";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+                textItem = "1";
+            }
+            catch(Exception ex)
+            {
+                textItem = "0";
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = ex.Message;
+                bitacora.componente = "Borracategoria";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return Json(textItem, JsonRequestBehavior.AllowGet);
+        }
+
+        [HttpPost]
+        public JsonResult Create(string descripcion)
+        {
+            string textItem = "";
+            try
+            {
+                CatCategoria clasificacionAmbiental = new CatCategoria();
+                clasificacionAmbiental.descripcion = descripcion.Trim();
+                clasificacionAmbiental.activo = true;
+                db.CatCategorias.Add(clasificacionAmbiental);
+                db.SaveChanges();
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = User.Identity.GetIdLogin();
+                bitacora.sentencia = "descripcion:" + descripcion;
+                bitacora.componente = "CreateCategoria";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+                textItem = "1";
+            }
+            catch (Exception ex)
+            {
+                textItem = "0";
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = ex.Message;
+                bitacora.componente = "CreateCategoria";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return Json(textItem, JsonRequestBehavior.AllowGet);
+        }
+        [HttpPost]
+        public JsonResult Update(string descripcion, int id)
+        {
+            string textItem = "";
+            try
+            {
+                CatCategoria clasificacionAmbiental = db.CatCategorias.Find(id);
+                string descAnterior = clasificacionAmbiental.descripcion;
+                clasificacionAmbiental.descripcion = descripcion.Trim();
+                db.Entry(clasificacionAmbiental).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = User.Identity.GetIdLogin();
+                bitacora.sentencia = "Categoria:" + descripcion;
+                bitacora.componente = "UpdateCagtegoria: " + descAnterior;
+                bitacora.parametro = id.ToString();
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+                textItem = "1";
+            }
+            catch (Exception ex)
+            {
+                textItem = "0";
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = ex.Message;
+                bitacora.componente = "UpdateCagtegoria";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return Json(textItem, JsonRequestBehavior.AllowGet);
+        }
+        [HttpPost]
+        public JsonResult Get(int id)
+        {
+            CatCategoria oTable = new CatCategoria();
+            CatCategoria data = db.CatCategorias.Find(id);
+            oTable.descripcion = data.descripcion;
+            oTable.idcategoria = data.idcategoria;
+           
+            return Json(oTable, JsonRequestBehavior.AllowGet);
+        }
+        public ActionResult Borrar()
+        {
+            return View();
+        }
+        [HttpPost]
+        public  ActionResult GetTableData()
+        {
+            JsonResult pp = new JsonResult();
+            try
+            {
+                //Table Search
+                String search = Request.Form.GetValues("search[value]")[0];
+                String draw = Request.Form.GetValues("draw")[0];
+                String order = Request.Form.GetValues("order[0][column]")[0];
+                String orderDir = Request.Form.GetValues("order[0][dir]")[0];
+                Int32 startRec = Convert.ToInt32(Request.Form.GetValues("start")[0]);
+                Int32 pageSize = Convert.ToInt32(Request.Form.GetValues("length")[0]);
+                List<CatCategoria> data = ((from x in db.CatCategorias select x).Where(x => x.activo == true)).ToList();
+                int totalRecords = data.Count;
+
+                if (!string.IsNullOrEmpty(search) && !string.IsNullOrWhiteSpace(search))
+                {
+                    //cuando haya filtro
+                    data = data.Where(p => p.idcategoria .ToString().ToLower().Contains(search.ToLower()) || p.descripcion.ToString().ToLower().Contains(search.ToLower())).ToList();
+                }
+
+
+                //Ordena la tabla
+                data = SortTableData(order, orderDir, data);
+                int recFilter = data.Count;
+                //Get records, post search *and sort  
+                data = data.Skip(startRec).Take(pageSize).ToList();
+
+                //Shape Data
+                var items = data.Select(d => new
+                {
+                    d.idcategoria,d.descripcion
+                });
+
+                //Return info
+                pp = Json(new
+                {
+                    draw = Convert.ToInt32(draw),
+                    recordsTotal = totalRecords,
+                    recordsFiltered = recFilter,
+                    data = items
+                }, JsonRequestBehavior.AllowGet);
+
+            }
+            catch (Exception ex)
+            {
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = ex.Message;
+                bitacora.componente = "GetTableDataCategoria";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+
+            return pp;
+        }
+
+        private List<CatCategoria> SortTableData(string order, string orderDir, List<CatCategoria> data)
+        {
+            List<CatCategoria> lstSorted = new List<CatCategoria>();
+            try
+            {
+                switch (order)
+                {
+                    case "0":
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ? data.OrderByDescending(p => p.idcategoria).ToList() : data.OrderBy(p => p.idcategoria).ToList();
+                        break;
+                    case "1":
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ? data.OrderByDescending(p => p.descripcion).ToList() : data.OrderBy(p => p.descripcion).ToList();
+                        break;
+                    default:
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ? data.OrderByDescending(p => p.idcategoria).ToList() : data.OrderBy(p => p.idcategoria).ToList();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = ex.Message;
+                bitacora.componente = "SortTableDataCategoria";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return lstSorted;
+        }
+    }
+}

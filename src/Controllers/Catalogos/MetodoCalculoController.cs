@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using Indicadores.Models;
+using Indicadores.Models.Catalogos;
+using Indicadores.Models.SistemaPostgreSql;
+using Indicadores.Models.Extensions;
+using Indicadores.Models.Sistema;
+
+namespace Indicadores.Controllers.Catalogos
+{
+    public class MetodoCalculoController : Controller
+    {
+        private ApplicationDbConext db = new ApplicationDbConext();
+        private Bitacora bitacora = new Bitacora();
+
+        [Autorizacion]
+        public ActionResult Inicio()
+        {
+            return View();
+        }
+        [HttpPost]
+        public JsonResult Borra(int id)
+        {
+            string respuesta = "";
+            try
+            {
+                var f = db.CatMetodoCal.Find(id);
+                f.activo = false;
+                db.Entry(f).State = EntityState.Modified;
+                db.SaveChanges();
+
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = User.Identity.GetIdLogin();
+                bitacora.sentencia = "id MetodoCalc:" + id.ToString();
+                bitacora.componente = "BorraMetodoCalc";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+
+                respuesta = "1";
+            }
+            catch (Exception e)
+            {
+                respuesta = "0";
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = e.Message;
+                bitacora.componente = "BorraMetodoCalc";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return Json(respuesta, JsonRequestBehavior.AllowGet);
+        }
+        [HttpPost]
+        public JsonResult Create(string descripcion)
+        {
+            string respuesta = "";
+            try
+            {
+                var f = new CatMetodoCal();
+                f.descripcion = descripcion.Trim();
+                f.activo = true;
+                db.CatMetodoCal.Add(f);
+                db.SaveChanges();
+
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = User.Identity.GetIdLogin();
+                bitacora.sentencia = "descripcion:" + descripcion;
+                bitacora.componente = "CreateMetodoCalc";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+                respuesta = "1";
+            }
+            catch (Exception e)
+            {
+                respuesta = "0";
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = e.Message;
+                bitacora.componente = "CreateMetodoCalc";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return Json(respuesta, JsonRequestBehavior.AllowGet);
+        }
+        [HttpPost]
+        public JsonResult Update(string descripcion, int id)
+        {
+            string respuesta = "";
+            try
+            {
+                var f = db.CatMetodoCal.Find(id);
+                var anterior = f.descripcion;
+                f.descripcion = descripcion.Trim();
+                db.Entry(f).State = EntityState.Modified;
+                db.SaveChanges();
+
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = User.Identity.GetIdLogin();
+                bitacora.sentencia = "MetodoCalc:" + descripcion;
+                bitacora.componente = "UpdateMetodoCalc: " + anterior;
+                bitacora.parametro = id.ToString();
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+                respuesta = "1";
+            }
+            catch (Exception e)
+            {
+                respuesta = "0";
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = e.Message;
+                bitacora.componente = "UpdateMetodoCalc";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return Json(respuesta, JsonRequestBehavior.AllowGet);
+        }
+        [HttpPost]
+        public JsonResult Get(int id)
+        {
+            var f = new CatMetodoCal();
+            var bd = db.CatMetodoCal.Find(id);
+            f.descripcion = bd.descripcion;
+            f.idmetcal = bd.idmetcal;
+            return Json(f, JsonRequestBehavior.AllowGet);
+        }
+        public ActionResult Borrar()
+        {
+            return View();
+        }
+        [HttpPost]
+        public ActionResult GetTableData()
+        {
+            JsonResult result = new JsonResult();
+            try
+            {
+                var search = Request.Form.GetValues("search[value]")[0];
+                var draw = Request.Form.GetValues("draw")[0];
+                var order = Request.Form.GetValues("order[0][column]")[0];
+                var orderDir = Request.Form.GetValues("order[0][dir]")[0];
+                int startRec = Convert.ToInt32(Request.Form.GetValues("start")[0]);
+                int pageSize = Convert.ToInt32(Request.Form.GetValues("length")[0]);
+
+                #region Datatable
+                var data = db.CatMetodoCal.Where(x=>x.activo ==true).ToList();
+                int recordsTotal = data.Count();
+
+                if(!string.IsNullOrEmpty(search) && !string.IsNullOrWhiteSpace(search))
+                {
+                    data = data.Where(p => p.idmetcal.ToString().ToLower().Contains(search.ToLower()) ||
+                        p.descripcion.ToString().ToLower().Contains(search.ToLower())                      
+                    ).ToList();
+                }
+
+                data = SortTableData(order,orderDir,data);
+                int totalRecords = data.Count();
+                data = data.Skip(startRec).Take(pageSize).ToList();
+
+                var jsonData = new
+                {
+                    draw = Convert.ToInt32(draw),
+                    recordsFiltered = recordsTotal,
+                    recordsTotal = totalRecords,
+                    data = (from d in data
+                        select new 
+                        {
+                            d.idmetcal,
+                            d.descripcion
+                        })
+                };
+                result = Json(jsonData,JsonRequestBehavior.AllowGet);
+                #endregion
+            }
+            catch(Exception e)
+            {
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = e.Message;
+                bitacora.componente = "GetTableDataMetodoCalc";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return result;
+        }
+        private List<CatMetodoCal> SortTableData(string order, string orderDir, List<CatMetodoCal> data)
+        {
+            List<CatMetodoCal> lst = new List<CatMetodoCal>();
+            try
+            {
+                switch(order)
+                {
+                    case "0":
+                        lst = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase)?data.OrderByDescending(p=>p.idmetcal).ToList():data.OrderBy(p=>p.idmetcal).ToList();
+                        break;
+                    case "1":
+                        lst = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase)?data.OrderByDescending(p=>p.descripcion).ToList():data.OrderBy(p=>p.descripcion).ToList();
+                        break;
+                    default:
+                        lst = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase)?data.OrderByDescending(p=>p.idmetcal).ToList():data.OrderBy(p=>p.idmetcal).ToList();
+                        break;
+                }
+            }
+            catch(Exception e)
+            {    
+                bitacora.fecha = DateTime.Now;
+                bitacora.idacceso = 1;
+                bitacora.sentencia = e.Message;
+                bitacora.componente = "SortTableDataMetodoCalc";
+                db.Bitacora.Add(bitacora);
+                db.SaveChanges();
+            }
+            return lst;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Web;
+
+namespace Indicadores.Models.Catalogos
+{
+    /// <summary>
+    /// Maps to public.cat_metodocalc; class name differs from file name.
+    /// </summary>
+    [Table("cat_metodocalc", Schema = "public")]
+    public class CatMetodoCal
+    {
+        [Key]
+        public int idmetcal { get; set; }
+        public string descripcion { get; set; }
+        public bool activo { get; set; }
+    }
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.DirectoryServices;
+using System.Text;
+using Indicadores.Models.Indicador;
+
+namespace Indicadores.Models.Sistema
+{
+    /// <summary>
+    /// Checks credentials against the directory and looks up accounts; one instance keeps state,
+    /// since a successful login replaces _path.
+    /// </summary>
+    public class ActiveDirectoryValidator
+    {
+        private string _path = "LDAP://203.0.113.10";
+        private string _filterAttribute;
+        private string _domainName = "203.0.113.10";
+        public bool IsAuthenticated(string userName, string password)
+        {
+            string domainAndUsername = _domainName + @"\" + userName;
+            // The bind with these credentials happens lazily, when NativeObject is read below.
+            DirectoryEntry entry = new DirectoryEntry(_path, domainAndUsername, password);
+            try
+            {
+                // Bind to the native AdsObject to force authentication.
+                object obj = entry.NativeObject;
+                DirectorySearcher search = new DirectorySearcher(entry);
+                // Escaped so that *, parentheses, backslash or NUL in the name cannot change the
+                // filter.
+                search.Filter = "(SAMAccountName=" + EscapeLdap(userName) + ")";
+                search.PropertiesToLoad.Add("cn");
+                SearchResult result = search.FindOne();
+                if (null == result)
+                {
+                    return false;
+                }
+                else
+                {
+                    // Later GetADUser calls on this instance search from the found user's entry,
+                    // not the server root.
+                    _path = result.Path;
+                    _filterAttribute = (String)result.Properties["cn"][0];
+                }
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Searches by full display name when both name parts are given, otherwise by account name;
+        /// with neither set it returns an empty list.
+        /// </summary>
+        public List<ADClass> GetADUser(ADClass AD)
+        {
+            List<ADClass> list = new List<ADClass>();
+            DirectoryEntry entry = new DirectoryEntry(_path);
+            DirectorySearcher search = new DirectorySearcher(entry);
+            try
+            {
+                SearchResultCollection results = null;
+                if(AD.givenName != null && AD.sn != null)
+                {
+                    search.Filter = "(displayname=" + EscapeLdap(AD.givenName) + " " + EscapeLdap(AD.sn) + ")";
+                    results = search.FindAll();
+                }
+                else if(AD.sAMAccountName != null)
+                {
+                    search.Filter = "(samaccountname=" + EscapeLdap(AD.sAMAccountName) + ")";
+                    results = search.FindAll();
+                }
+                // These are added after FindAll has already run, so they do not limit the
+                // properties the searches above returned.
+                search.PropertiesToLoad.Add("samaccountname");
+                search.PropertiesToLoad.Add("givenname");
+                search.PropertiesToLoad.Add("sn");
+                search.PropertiesToLoad.Add("displayname");
+                search.PropertiesToLoad.Add("physicaldeliveryofficename");
+                search.PropertiesToLoad.Add("distinguishedname");
+                search.PropertiesToLoad.Add("userprincipalname");
+                search.PropertiesToLoad.Add("mail");
+                if (results!=null)
+                {
+                    for (int i = 0; i < results.Count; ++i)
+                    {
+                        SearchResult result = results[i];
+                        // Accounts missing any of these attributes are skipped rather than partly
+                        // filled in.
+                        if (result.Properties.Contains("samaccountname") && result.Properties.Contains("givenname")
+                            && result.Properties.Contains("sn") && result.Properties.Contains("displayname")
+                            && result.Properties.Contains("physicaldeliveryofficename") && result.Properties.Contains("distinguishedname")
+                            && result.Properties.Contains("userprincipalname") && result.Properties.Contains("mail"))
+                        {
+                            ADClass ad = new ADClass();
+                            ad.givenName = (String)result.Properties["givenname"][0];
+                            ad.sn = (String)result.Properties["sn"][0];
+                            ad.displayName = (String)result.Properties["displayname"][0];
+                            ad.physucalDeliveryOfficeName = (String)result.Properties["physicaldeliveryofficename"][0];
+                            ad.sAMAccountName = (String)result.Properties["samaccountname"][0];
+                            ad.distinguishedName = (String)result.Properties["distinguishedname"][0];
+                            ad.userPrincipalName = (String)result.Properties["userprincipalname"][0];
+                            ad.mail = (String)result.Properties["mail"][0];
+                            // department reuses the office attribute; no separate department
+                            // attribute is read.
+                            ad.department = (String)result.Properties["physicaldeliveryofficename"][0];
+                            list.Add(ad);
+                        }
+                    }
+                }               
+                return list;
+            }
+            catch (Exception ex)
+            {
+                return list;
+            }
+        }
+
+        /// <summary>
+        /// Escapes the filter metacharacters of RFC 4515 as backslash plus two hex digits; null
+        /// passes through as null.
+        /// </summary>
+        private static string EscapeLdap(string value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            StringBuilder sb = new StringBuilder();
+            foreach (char ch in value)
+            {
+                switch (ch)
+                {
+                    case '\\': sb.Append(@"\5c"); break;
+                    case '*': sb.Append(@"\2a"); break;
+                    case '(': sb.Append(@"\28"); break;
+                    case ')': sb.Append(@"\29"); break;
+                    case '\0': sb.Append(@"\00"); break;
+                    default: sb.Append(ch); break;
+                }
+            }
+            return sb.ToString();
+        }
+    }
+}
