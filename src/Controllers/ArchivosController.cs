@@ -1,6 +1,5 @@
 using Indicadores.Models;
 using Indicadores.Models.PDM;
-using Microsoft.AspNet.Identity;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,7 +1,6 @@
 using Indicadores.Models;
 using Indicadores.Models.SistemaPostgreSql;
 using Indicadores.Models.Tablas;
-using Indicadores.Reports;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

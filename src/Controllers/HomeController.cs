@@ -571,8 +571,8 @@ namespace Indicadores.Controllers
             codigo = codigo.Replace(' ', '+');
             string decryptedText = DecryptString(getkey(), codigo);
             int code = Int32.Parse(decryptedText);
-            Paragraph paragraph = new Paragraph(Chunk.NEWLINE);
-            Document doc = new Document(PageSize.LETTER, 10, 10, 30, 10);
+            Paragraph paragraph = new Paragraph(Chunk.Newline);
+            Document doc = new Document(PageSize.Letter, 10, 10, 30, 10);
             string pdfpath = Server.MapPath("~/Archivos/" + code + ".pdf");
             PdfWriter writer = PdfWriter.GetInstance(doc,
             new FileStream(pdfpath, FileMode.Create));
@@ -583,11 +583,11 @@ namespace Indicadores.Controllers
                 doc.AddCreator("Laura Medina");
                 doc.Open();
                 writer.PageEvent = new Footer();
-                Font fontTitle = new Font(Font.FontFamily.HELVETICA, 9, Font.BOLD, BaseColor.BLACK);
-                Font font = new Font(Font.FontFamily.HELVETICA, 8, Font.NORMAL, BaseColor.BLACK);
-                Font fonttablita = new Font(Font.FontFamily.HELVETICA, 6, Font.NORMAL, BaseColor.BLACK);
-                Font fonttablita2 = new Font(Font.FontFamily.HELVETICA, 7, Font.NORMAL, BaseColor.BLACK);
-                Font fonttablita3 = new Font(Font.FontFamily.HELVETICA, 6, Font.NORMAL, BaseColor.BLACK);
+                Font fontTitle = new Font(Font.HELVETICA, 9, Font.BOLD, BaseColor.Black);
+                Font font = new Font(Font.HELVETICA, 8, Font.NORMAL, BaseColor.Black);
+                Font fonttablita = new Font(Font.HELVETICA, 6, Font.NORMAL, BaseColor.Black);
+                Font fonttablita2 = new Font(Font.HELVETICA, 7, Font.NORMAL, BaseColor.Black);
+                Font fonttablita3 = new Font(Font.HELVETICA, 6, Font.NORMAL, BaseColor.Black);
                 PdfPTable table = new PdfPTable(3);
                 string imagepath = Server.MapPath("~/Imagen/");
                 string imagenplease = imagepath + "Login2.png";
@@ -1009,7 +1009,7 @@ namespace Indicadores.Controllers
                 celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BorderWidth = 1;
-                celda.BackgroundColor = BaseColor.WHITE; ;
+                celda.BackgroundColor = BaseColor.White; ;
                 tabla.AddCell(celda);
                 
 
@@ -1027,7 +1027,7 @@ namespace Indicadores.Controllers
                 celda.Colspan = 1;
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
-                celda.BackgroundColor = BaseColor.WHITE; ;
+                celda.BackgroundColor = BaseColor.White; ;
                 celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BorderWidth = 1;
@@ -1149,7 +1149,7 @@ namespace Indicadores.Controllers
                 PdfPCell cell_vacia4 = new PdfPCell(paragraph);
                 cell_vacia4.Colspan = 4;
                 cell_vacia4.BorderWidth = 0;
-                cell_vacia4.BorderColor = BaseColor.WHITE;
+                cell_vacia4.BorderColor = BaseColor.White;
                 tabla.AddCell(cell_vacia4);
                 #endregion
                 celda = new PdfPCell(new Phrase("Medios de verificación / Evidencia", fontTitle));
@@ -1195,8 +1195,8 @@ namespace Indicadores.Controllers
             codigo = codigo.Replace(' ', '+');
             string decryptedText = DecryptString(getkey(), codigo);
             int code = Int32.Parse(decryptedText);
-            Paragraph paragraph = new Paragraph(Chunk.NEWLINE);
-            Document doc = new Document(PageSize.LETTER);
+            Paragraph paragraph = new Paragraph(Chunk.Newline);
+            Document doc = new Document(PageSize.Letter);
             doc.SetMargins(0, 0, 25, 10);
 
             string pdfpath = Server.MapPath("~/Archivos/" + code + ".pdf");
@@ -1209,11 +1209,11 @@ namespace Indicadores.Controllers
                 doc.AddCreator("Laura Medina");
                 doc.Open();
                 writer.PageEvent = new Footer();
-                Font fontTitle = new Font(Font.FontFamily.HELVETICA, 9, Font.BOLD, BaseColor.BLACK);
-                Font font = new Font(Font.FontFamily.HELVETICA, 8, Font.NORMAL, BaseColor.BLACK);
-                Font fonttablita = new Font(Font.FontFamily.HELVETICA, 6, Font.NORMAL, BaseColor.BLACK);
-                Font fonttablita2 = new Font(Font.FontFamily.HELVETICA, 7, Font.NORMAL, BaseColor.BLACK);
-                Font fonttablita3 = new Font(Font.FontFamily.HELVETICA, 6, Font.NORMAL, BaseColor.BLACK);
+                Font fontTitle = new Font(Font.HELVETICA, 9, Font.BOLD, BaseColor.Black);
+                Font font = new Font(Font.HELVETICA, 8, Font.NORMAL, BaseColor.Black);
+                Font fonttablita = new Font(Font.HELVETICA, 6, Font.NORMAL, BaseColor.Black);
+                Font fonttablita2 = new Font(Font.HELVETICA, 7, Font.NORMAL, BaseColor.Black);
+                Font fonttablita3 = new Font(Font.HELVETICA, 6, Font.NORMAL, BaseColor.Black);
                 PdfPTable table = new PdfPTable(3);
                 string imagepath = Server.MapPath("~/Imagen/");
                 string imagenplease = imagepath + "Login2.png";
@@ -1382,7 +1382,7 @@ namespace Indicadores.Controllers
                 celda = new PdfPCell((paragraph));
                 celda.Colspan = 4;
                 celda.BorderWidth = 0;
-                celda.BorderColor = BaseColor.WHITE;
+                celda.BorderColor = BaseColor.White;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Nombre del Indicador", fontTitle));
@@ -1461,7 +1461,7 @@ namespace Indicadores.Controllers
                 celda = new PdfPCell((paragraph));
                 celda.Colspan = 4;
                 celda.BorderWidth = 0;
-                celda.BorderColor = BaseColor.WHITE;
+                celda.BorderColor = BaseColor.White;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Tipo de cálculo", fontTitle));
@@ -1526,7 +1526,7 @@ namespace Indicadores.Controllers
                 celda = new PdfPCell((paragraph));
                 celda.Colspan = 4;
                 celda.BorderWidth = 0;
-                celda.BorderColor = BaseColor.WHITE;
+                celda.BorderColor = BaseColor.White;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Tipo de indicador", fontTitle));
@@ -1594,7 +1594,7 @@ namespace Indicadores.Controllers
                 celda = new PdfPCell((paragraph));
                 celda.Colspan = 4;
                 celda.BorderWidth = 0;
-                celda.BorderColor = BaseColor.WHITE;
+                celda.BorderColor = BaseColor.White;
                 tabla.AddCell(celda);
 
                 var mensual = ficha.LastOrDefault().meta.ToString();
@@ -1615,7 +1615,7 @@ namespace Indicadores.Controllers
                 celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BorderWidth = 1;
-                celda.BackgroundColor = BaseColor.WHITE; ;
+                celda.BackgroundColor = BaseColor.White; ;
                 tabla.AddCell(celda);
 
 
@@ -1633,7 +1633,7 @@ namespace Indicadores.Controllers
                 celda.Colspan = 1;
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
-                celda.BackgroundColor = BaseColor.WHITE; ;
+                celda.BackgroundColor = BaseColor.White; ;
                 celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BorderWidth = 1;
@@ -1754,7 +1754,7 @@ namespace Indicadores.Controllers
                 PdfPCell cell_vacia4 = new PdfPCell(paragraph);
                 cell_vacia4.Colspan = 4;
                 cell_vacia4.BorderWidth = 0;
-                cell_vacia4.BorderColor = BaseColor.WHITE;
+                cell_vacia4.BorderColor = BaseColor.White;
                 tabla.AddCell(cell_vacia4);
                 #endregion
                 celda = new PdfPCell(new Phrase("Medios de verificación / Evidencia", fontTitle));

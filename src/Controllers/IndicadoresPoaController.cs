@@ -7,8 +7,6 @@ using System.Runtime.Remoting;
 using System.Web.Http;
 using Indicadores.Models;
 using Indicadores.Models.Api;
-using Indicadores.Models.Authentication;
-using Indicadores.Models.Interface;
 using Indicadores.Models.Tablas;
 using Indicadores.Models.Catalogos;
 

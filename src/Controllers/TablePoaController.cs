@@ -7,8 +7,7 @@ using System.Runtime.Remoting;
 using System.Web.Http;
 using Indicadores.Models;
 using Indicadores.Models.Api;
-using Indicadores.Models.Authentication;
-using Indicadores.Models.Interface;
+using Charts = Indicadores.Models.Charts;
 using Indicadores.Models.Tablas;
 
 

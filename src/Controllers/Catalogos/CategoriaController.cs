@@ -1,11 +1,8 @@
 using Indicadores.Models;
 using Indicadores.Models.Catalogos;
 using Indicadores.Models.Extensions;
-using Indicadores.Models.JsonDataTable;
 using Indicadores.Models.Sistema;
 using Indicadores.Models.SistemaPostgreSql;
-using Microsoft.AspNet.Identity;
-using Microsoft.AspNet.Identity.Owin;
 using System;
 using System.Collections.Generic;
 using System.Linq;

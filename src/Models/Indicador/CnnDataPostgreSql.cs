@@ -21,9 +21,7 @@ namespace Indicadores.Models.Indicador
         public List<getcalendario> Sp_GetCalendario(int ficha)
         {
             List<getcalendario> datos = new List<getcalendario>();
-            cn.ConnectionString = "SERVER=" + "localhost" + "; PORT=" + "5432" + "; USER ID=" +
-                                  "postgres" + "; PASSWORD=" + 
-                                  "<password>" + "; DATABASE=" + "Indicadores";
+            cn.ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString;
             
             NpgsqlCommand comm = new NpgsqlCommand();
             comm.CommandText = "sp_getcalendario";
@@ -68,10 +66,10 @@ namespace Indicadores.Models.Indicador
                 data.agosto =  dr[21].ToString(); 
                 data.septiembre =   dr[22].ToString();
                 data.octubre =  dr[23].ToString(); 
-                data.noviembre =  dr[2].ToString(); 
-                data.diciembre =  dr[2].ToString();
-                data.montosoli =  dr[2].ToString(); 
-                data.idcalendario =  dr[2].ToString(); 
+                data.noviembre =  dr[24].ToString(); 
+                data.diciembre =  dr[25].ToString();
+                data.montosoli =  dr[26].ToString(); 
+                data.idcalendario =  dr[27].ToString(); 
                
 
                 datos.Add(data);

@@ -11,9 +11,9 @@ namespace Indicadores.Models.Indicador
     {
         public override void OnEndPage(PdfWriter writer, iTextSharp.text.Document doc)
         {
-            Font subTitlefont = new Font(Font.FontFamily.HELVETICA, 14, Font.BOLD, BaseColor.WHITE);
-            Font Infofont = new Font(Font.FontFamily.HELVETICA, 8, Font.NORMAL, BaseColor.BLACK);
-            Font Headerfont = new Font(Font.FontFamily.HELVETICA, 8, Font.BOLD, BaseColor.BLACK);
+            Font subTitlefont = new Font(Font.HELVETICA, 14, Font.BOLD, BaseColor.White);
+            Font Infofont = new Font(Font.HELVETICA, 8, Font.NORMAL, BaseColor.Black);
+            Font Headerfont = new Font(Font.HELVETICA, 8, Font.BOLD, BaseColor.Black);
 
             PdfPTable table = new PdfPTable(1);
             // A fixed TotalWidth is required before WriteSelectedRows can lay the table out.
@@ -25,7 +25,7 @@ namespace Indicadores.Models.Indicador
             cell.PaddingRight = 10;
             cell.PaddingBottom = 5;
             // White borders make the cell outline invisible on a white page.
-            cell.BorderColor = BaseColor.WHITE;
+            cell.BorderColor = BaseColor.White;
             table.AddCell(cell);
             // Writes all rows (0 to -1) with the table's top-left corner at x=0 and y=20pt from
             // the page bottom.

@@ -1,3 +1,4 @@
+using Indicadores.Models.Api;
 using Indicadores.Models.Sistema;
 using Indicadores.Models.SistemaPostgreSql;
 using Microsoft.Owin.Security.OAuth;

@@ -12,18 +12,18 @@ namespace Indicadores.Models.Sistema
     /// </summary>
     public class ActiveDirectoryValidator
     {
-        private string _path = "LDAP://203.0.113.10";
+        private string _path = System.Configuration.ConfigurationManager.AppSettings["ADPath"];
         private string _filterAttribute;
-        private string _domainName = "203.0.113.10";
+        private string _domainName = System.Configuration.ConfigurationManager.AppSettings["ADDomain"];
         public bool IsAuthenticated(string userName, string password)
         {
             string domainAndUsername = _domainName + @"\" + userName;
-            // The bind with these credentials happens lazily, when NativeObject is read below.
+            // The bind with these credentials happens lazily, when RefreshCache is called below.
             DirectoryEntry entry = new DirectoryEntry(_path, domainAndUsername, password);
             try
             {
-                // Bind to the native AdsObject to force authentication.
-                object obj = entry.NativeObject;
+                // Bind with the entry's credentials to force authentication.
+                entry.RefreshCache();
                 DirectorySearcher search = new DirectorySearcher(entry);
                 // Escaped so that *, parentheses, backslash or NUL in the name cannot change the
                 // filter.
