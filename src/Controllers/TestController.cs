@@ -17,7 +17,7 @@ namespace Indicadores.Controllers
     public class TestController : Controller
     {
         //Code to connect
-        static string baseUrl = "https://localhost:44372";
+        static string baseUrl = System.Configuration.ConfigurationManager.AppSettings["ApiBaseUrl"];
 
         public class GetChart
         {

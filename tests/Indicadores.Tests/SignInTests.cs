@@ -1,4 +1,7 @@
 using System.Net;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Indicadores.Tests
@@ -18,11 +21,77 @@ namespace Indicadores.Tests
         }
 
         [Fact]
-        public void ApiWithoutTokenIsRefused()
+        public void SignInReachesTheDashboardWithTheUsersClaims()
         {
-            var answer = App.Client().Post("api/ChartPoa/getdata", "idsecretaria", "13");
-            Assert.NotEqual(HttpStatusCode.OK, answer.StatusCode);
-            Assert.DoesNotContain("Riesgo", answer.Text());
+            var client = App.Client();
+            var answer = client.Post("AppUser/Login", "usuario", App.Admin, "password", App.AdminPassword);
+            Assert.Equal(HttpStatusCode.Found, answer.StatusCode);
+            var page = client.Get(answer.Headers.Location.ToString());
+            Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+            Assert.Contains("Usuario Ejemplo", page.Text());
+        }
+
+        [Theory]
+        [InlineData(App.Admin, "mala")]
+        [InlineData(App.Admin, "")]
+        [InlineData("", App.AdminPassword)]
+        [InlineData("nadie", App.AdminPassword)]
+        public void FailedSignInStaysOnTheFormWithAMessage(string user, string password)
+        {
+            var answer = App.Client().Post("AppUser/Login", "usuario", user, "password", password);
+            Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+            Assert.Contains("class=\"error\">" + (user == "" || password == "" ? "Escriba" : "Usuario o contrase"), answer.Text());
+        }
+
+        [Fact]
+        public void OtherGroupsOpenOnlyThePagesOfTheirPermisos()
+        {
+            var client = App.SignIn(App.Capturista, App.CapturistaPassword);
+            Assert.Equal(HttpStatusCode.OK, client.Get("Calendario/Lista").StatusCode);
+            var denied = client.Get("Categoria/Inicio");
+            Assert.Equal(HttpStatusCode.Found, denied.StatusCode);
+            Assert.EndsWith("/Home/Index", denied.Headers.Location.ToString());
+        }
+
+        static HttpResponseMessage Token(string user, string password)
+        {
+            return App.Client().Post("Token", "grant_type", "password", "username", user, "password", password);
+        }
+
+        [Fact]
+        public void TokenIsGivenOnlyToAdministratorsWithTheirPassword()
+        {
+            var ok = Token(App.Admin, App.AdminPassword);
+            Assert.Equal(HttpStatusCode.OK, ok.StatusCode);
+            Assert.False(string.IsNullOrEmpty((string)ok.Json()["access_token"]));
+            foreach (var refused in new[] { Token(App.Capturista, App.CapturistaPassword), Token(App.Admin, "mala") })
+            {
+                Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+                Assert.Equal("invalid_grant", (string)refused.Json()["error"]);
+            }
+        }
+
+        [Fact]
+        public void ApiAnswersWithTheTokenAndRefusesWithout()
+        {
+            var token = (string)Token(App.Admin, App.AdminPassword).Json()["access_token"];
+            foreach (var api in new[] { "ChartPoa", "ChartPp", "IndicadoresPoa", "IndicadoresPp", "TablePoa", "TablePp" })
+            {
+                var url = "api/" + api + "/getdata";
+                var body = "{\"idsecretaria\":\"13\",\"iddireccion\":\"\"}";
+                var client = App.Client();
+                Assert.NotEqual(HttpStatusCode.OK, client.PostAsync(url, new StringContent(body, Encoding.UTF8, "application/json")).Result.StatusCode);
+                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+                var answer = client.PostAsync(url, new StringContent(body, Encoding.UTF8, "application/json")).Result;
+                Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+                Assert.True(JToken.Parse((string)answer.Json()).HasValues, api);
+            }
+        }
+
+        [Fact]
+        public void ApiSamplePageRuns()
+        {
+            Assert.Equal(HttpStatusCode.OK, App.SignIn().Get("Test/Index").StatusCode);
         }
     }
 }
