@@ -76,6 +76,7 @@ namespace Indicadores.Controllers.Catalogos
                 modelo.descripcion = descripcion.Trim();
                 modelo.estatus = true;
                 modelo.idsecretaria = idsecretaria;
+                modelo.orden = (db.CatDirecciones.Max(x => x.orden) ?? 0) + 1;
                 
                 db.CatDirecciones.Add(modelo);
                 db.SaveChanges();
