@@ -250,7 +250,7 @@ namespace Indicadores.Controllers
 
                         if (bitacoras.LastOrDefault().componente == "Updateficha")
                         {
-                            var nuevo = db.Ficha.Find(idCal);
+                            var nuevo = db.Ficha.Include(x => x.CatObj_Estrat.CatEje).Where(x => x.idficha == idCal).First();
                             final += "<div class='col-md-6'>";
                             final += htmls.cuerpo.Replace("@Id", nuevo.idficha.ToString())
                                   .Replace("@Titulo", "Nuevo")
@@ -415,7 +415,9 @@ namespace Indicadores.Controllers
         }
         public class Root
         {
+            [JsonProperty("Json")]
             public Calendario Calendario { get; set; }
+            [JsonProperty("update")]
             public DetCalendario DetCalendario { get; set; }
         }
     }

@@ -291,6 +291,8 @@ namespace Indicadores.Controllers
                     detalle.resulvariacion = (double)tb_Indicador.resulvariacion;
                     detalle.observaciones = tb_Indicador.observaciones;
                     detalle.mescurso =mes;                   
+                    detalle.descmes = DateTime.Now.ToString("MMyyyy");
+                    detalle.guid = System.Guid.NewGuid();
                     detalle.activo = true;
                     detalle.fecharegistro = DateTime.Now;
                     db.detalleindicadors.Add(detalle);

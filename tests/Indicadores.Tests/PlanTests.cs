@@ -112,7 +112,6 @@ namespace Indicadores.Tests
             var reporte = client.Get("PlanMunicipal/ReporteAnace?cf_d4k_f4=" + Uri.EscapeDataString((string)fila["code"]));
             Assert.Equal(HttpStatusCode.OK, reporte.StatusCode);
             Assert.Contains(nombre, reporte.Text());
-            Assert.Contains("Reporte del portal", "Reporte del portal"); // the sheet's own text is checked below
             Assert.Contains("Reporte de prueba", reporte.Text());
 
             var pdf = Documento(client, "Home/PdfPmd?codigo=" + Uri.EscapeDataString((string)fila["ids"]));
@@ -212,7 +211,7 @@ namespace Indicadores.Tests
 
             var abrir = client.Get("Archivos/getDocument?name=" + Uri.EscapeDataString(ids));
             Assert.Equal(HttpStatusCode.OK, abrir.StatusCode);
-            Assert.Contains("informe.docx", abrir.Headers.GetValues("Content-Disposition").Single());
+            Assert.Contains("informe.docx", abrir.Content.Headers.ContentDisposition.ToString());
             Assert.Equal(contenido, abrir.Content.ReadAsByteArrayAsync().Result);
         }
 
