@@ -349,7 +349,9 @@ namespace Indicadores.Controllers
         [Autorizacion]
         public ActionResult PlantillaPorcentaje(string codigo)
         {
-            Calendario det = db.Calendario.Find(codigo);
+            codigo = codigo.Replace(' ', '+');
+            int idcal = int.Parse(DecryptString(getkey(), codigo));
+            Calendario det = db.Calendario.Find(idcal);
             return View(det);
         }
 
@@ -402,7 +404,7 @@ namespace Indicadores.Controllers
             {
                 List<DetalleCalendario> det = db.DetalleCalendario.Where(x => x.idcalendario == idcalendario).OrderBy(c => c.iddetcalen).ToList();
                 Double ava = 0;
-                int v1r = 0;
+                Double v1r = 0;
                 string v1r_f = "";
                 string ava_f = "";
                 string p2p_f = "";
@@ -416,7 +418,7 @@ namespace Indicadores.Controllers
                         p2p_f = row.v2p;
                     }
 
-                    p2p_f = string.Format("{0:#,##0}", int.Parse(p2p_f));
+                    p2p_f = string.Format("{0:#,##0.##}", double.Parse(p2p_f));
                     html += "<td>" + p2p_f + "</td>";
 
                     if (row.avance == null)
@@ -433,9 +435,9 @@ namespace Indicadores.Controllers
                     } else { v1r_f = row.v1r; }
 
 
-                    v1r = int.Parse(String.IsNullOrEmpty(v1r_f.Replace("%", "")) ? "0" : v1r_f.Replace("%", ""));
+                    v1r = double.Parse(String.IsNullOrEmpty(v1r_f.Replace("%", "")) ? "0" : v1r_f.Replace("%", ""));
 
-                    string resultado = String.Format("{0:#,##0}", v1r);
+                    string resultado = String.Format("{0:#,##0.##}", v1r);
                     if (ava >= 80)
                     {
                         html += "<td style='background-color:#77dd77;'>" + resultado + "</td>";

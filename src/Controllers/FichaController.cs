@@ -43,8 +43,8 @@ namespace Indicadores.Controllers
                             ficha.idarbol = idarbol;
                             ficha.iddireccion = tablaficha.iddireccion.Value;
                             ficha.idsecretaria = User.Identity.GetIdSecretaria();
-                            ficha.ideje = tablaficha.CatObj_Estrat.ideje;
-                            ficha.idobjetivo = tablaficha.CatObj_Estrat.idobjetiv;
+                            ficha.ideje = tablaficha.CatObj_Estrat?.ideje ?? 0;
+                            ficha.idobjetivo = tablaficha.CatObj_Estrat?.idobjetiv ?? 0;
                             ficha.idnivelobjetivo = arbol.FirstOrDefault().idnivelobj.Value;
                             ficha.supuestos = tablaficha.supuestos;
                         }
@@ -76,8 +76,8 @@ namespace Indicadores.Controllers
                             ficha.idarbol = idarbol;
                             ficha.iddireccion = tablaficha.iddireccion.Value;
                             ficha.idsecretaria = User.Identity.GetIdSecretaria();
-                            ficha.ideje = tablaficha.CatObj_Estrat.ideje;
-                            ficha.idobjetivo = tablaficha.CatObj_Estrat.idobjetiv;
+                            ficha.ideje = tablaficha.CatObj_Estrat?.ideje ?? 0;
+                            ficha.idobjetivo = tablaficha.CatObj_Estrat?.idobjetiv ?? 0;
                             ficha.idnivelobjetivo = actividad.FirstOrDefault().idnivelobj.Value;
                             ficha.medios = tablaficha.mediosverificacion;
                             ficha.supuestos = tablaficha.supuestos;

@@ -46,6 +46,12 @@ namespace Indicadores.Models.Sistema
             {
                 return false;
             }
+            finally
+            {
+                // Closes the connection now: Mono's LDAP client crashes the process when its
+                // finalizer has to close it.
+                entry.Dispose();
+            }
             return true;
         }
 
