@@ -1181,7 +1181,7 @@ namespace Indicadores.Controllers
                 Response.WriteFile(file.FullName);
                 Response.Flush();
                 file.Delete();
-                Response.End();
+                return new EmptyResult();
             }
             catch (Exception ex)
             {
@@ -1786,7 +1786,7 @@ namespace Indicadores.Controllers
                 Response.WriteFile(file.FullName);
                 Response.Flush();
                 file.Delete();
-                Response.End();
+                return new EmptyResult();
             }
             catch (Exception ex)
             {
