@@ -20,11 +20,11 @@ namespace Indicadores.Models.Sistema
             string domainAndUsername = _domainName + @"\" + userName;
             // The bind with these credentials happens lazily, when RefreshCache is called below.
             DirectoryEntry entry = new DirectoryEntry(_path, domainAndUsername, password);
+            DirectorySearcher search = new DirectorySearcher(entry);
             try
             {
                 // Bind with the entry's credentials to force authentication.
                 entry.RefreshCache();
-                DirectorySearcher search = new DirectorySearcher(entry);
                 // Escaped so that *, parentheses, backslash or NUL in the name cannot change the
                 // filter.
                 search.Filter = "(SAMAccountName=" + EscapeLdap(userName) + ")";
@@ -48,9 +48,10 @@ namespace Indicadores.Models.Sistema
             }
             finally
             {
-                // Closes the connection now: Mono's LDAP client crashes the process when its
-                // finalizer has to close it.
-                entry.Dispose();
+                // Closes the connections now: Mono's LDAP client crashes the process when its
+                // finalizer has to close them.
+                Close(search);
+                Close(entry);
             }
             return true;
         }
@@ -120,6 +121,21 @@ namespace Indicadores.Models.Sistema
             catch (Exception ex)
             {
                 return list;
+            }
+        }
+
+        /// <summary>
+        /// Disposes a directory object. Mono's LDAP disconnect throws NullReferenceException when
+        /// its reader thread ends at the same moment; the connection is closed by then.
+        /// </summary>
+        private static void Close(IDisposable directoryObject)
+        {
+            try
+            {
+                directoryObject.Dispose();
+            }
+            catch (NullReferenceException)
+            {
             }
         }
 
