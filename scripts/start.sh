@@ -34,6 +34,7 @@ http {
   server {
     listen 127.0.0.1:$port;
     root $root/src;
+    location /node_modules/ { }
     location / {
       fastcgi_pass 127.0.0.1:$fcgi;
       include /etc/nginx/fastcgi_params;

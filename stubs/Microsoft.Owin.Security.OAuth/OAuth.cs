@@ -154,12 +154,13 @@ namespace Microsoft.Owin.Security.OAuth
             var header = context.Request.Headers["Authorization"];
             if (header == null || !header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
                 return;
+            var token = header.Substring(7).Trim();
             Tuple<ClaimsIdentity, DateTime> entry;
-            if (!Tokens.TryGetValue(header.Substring(7).Trim(), out entry))
+            if (!Tokens.TryGetValue(token, out entry))
                 return;
             if (entry.Item2 < DateTime.UtcNow)
             {
-                Tokens.TryRemove(header.Substring(7).Trim(), out entry);
+                Tokens.TryRemove(token, out entry);
                 return;
             }
             context.User = Thread.CurrentPrincipal = new ClaimsPrincipal(entry.Item1);
