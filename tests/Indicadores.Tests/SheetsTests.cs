@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -232,8 +231,9 @@ namespace Indicadores.Tests
                 "causa2", "Causa dos", "subcausa21", "Sub 2.1");
             Assert.Equal(HttpStatusCode.Found, problems.StatusCode);
             Assert.Contains("/Arbol/Objetivos?", problems.Headers.Location.ToString());
-            var q = HttpUtility.ParseQueryString(new Uri(client.BaseAddress, problems.Headers.Location).Query);
-            string idarbol = q["idarbol"], idpp = q["idpp"];
+            var query = new Uri(client.BaseAddress, problems.Headers.Location).Query;
+            Func<string, string> q = k => Uri.UnescapeDataString(Regex.Match(query, "[?&]" + k + "=([^&]*)").Groups[1].Value);
+            string idarbol = q("idarbol"), idpp = q("idpp");
             Assert.Equal(HttpStatusCode.OK, client.Get("Arbol/Objetivos?idarbol=" + Q(idarbol) + "&idpp=" + Q(idpp)).StatusCode);
             var data = client.Post("Arbol/GetDataArbol", "idarbol", idarbol).Json();
             Assert.Equal(new[] { "Efecto uno", "Efecto dos" }, data["listafin"].Select(x => (string)x["desc"]));
