@@ -103,7 +103,10 @@ namespace Indicadores.Tests
             if (extra != "")
                 fields.AddRange(extra.Split('='));
             Assert.Equal("1", (string)client.Post(c + "/" + create, fields.ToArray()).Json());
-            var id = (string)client.DataTables(c + "/GetTableData", name)["data"].Single()[key];
+            var found = client.DataTables(c + "/GetTableData", name);
+            Assert.Equal(1, (int)found["recordsFiltered"]);
+            Assert.True((int)found["recordsTotal"] > 1);
+            var id = (string)found["data"].Single()[key];
             Assert.Equal(name, (string)client.Post(c + "/" + get, "id", id).Json()["descripcion"]);
             fields[1] = name + " editado";
             fields.AddRange(new[] { idName, id });

@@ -290,6 +290,9 @@ namespace Indicadores.Tests
                 Assert.Contains("Nuevo (ficha " + idficha + ")", detalleFicha);
                 Assert.Contains("<td>" + nombre + "</td>", detalleFicha);
                 Assert.Contains("<td>" + editada + "</td>", detalleFicha);
+                Assert.DoesNotContain("@", detalleFicha);
+                var programa = (string)App.Scalar("SELECT descripcion FROM cat_progpres WHERE idpp = 4");
+                Assert.Contains("<td>" + WebUtility.HtmlEncode(programa) + "</td>", detalleFicha.Substring(detalleFicha.IndexOf("Nuevo (ficha")));
             }
             finally
             {

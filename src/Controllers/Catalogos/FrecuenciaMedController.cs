@@ -165,8 +165,8 @@ namespace Indicadores.Controllers.Catalogos
                 var jsonData = new
                 {
                     draw = Convert.ToInt32(draw),
-                    recordsFiltered = recordsTotal,
-                    recordsTotal = totalRecords,
+                    recordsFiltered = totalRecords,
+                    recordsTotal = recordsTotal,
                     data = (from d in data
                         select new 
                         {
