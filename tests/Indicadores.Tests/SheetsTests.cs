@@ -129,8 +129,10 @@ namespace Indicadores.Tests
             var client = App.SignIn();
             var name = Unique("Ficha avance");
             var row = CreatePoa(client, name, febrero: "2.5");
-            Assert.Equal(HttpStatusCode.OK, client.Get("Calendario/Plantilla?codigo=" + Q((string)row["col6"])).StatusCode);
+            var page = client.Get("Calendario/Plantilla?codigo=" + Q((string)row["col6"]));
+            Assert.Equal(HttpStatusCode.OK, page.StatusCode);
             var months = Months12(client, row);
+            Assert.True(Offered(page.Text(), months[0]));
             Assert.Equal("2.5", (string)months[1]["v2p"]);
             Assert.Equal("12.5", (string)months[1]["Av2p"]);
             Assert.True((bool)SaveMonth(client, "Calendario/UpdateDetalleCalendario", months[0], "9", "9", "90", "90")["activo"]);
@@ -138,6 +140,8 @@ namespace Indicadores.Tests
             months = Months12(client, row);
             Assert.Equal(new[] { "9", "1" }, months.Take(2).Select(m => (string)m["v1r"]));
             Assert.Equal(new[] { "90", "40" }, months.Take(2).Select(m => (string)m["Avance"]));
+            Assert.False(Offered(page.Text(), months[0]));
+            Assert.True(Offered(page.Text(), months[2]));
             var bars = client.Post("Home/BarChart", "iddetcalen", (string)row["col1"]).Json();
             Assert.Equal(new[] { "#6DB193", "#C14545" }, bars.Take(2).Select(b => (string)b["Color"]));
             Assert.Equal("80", (string)PoaRow(client, name)["col12"]);
@@ -156,7 +160,29 @@ namespace Indicadores.Tests
             Assert.True((bool)row["col13"]);
             var page = client.Get("Calendario/PlantillaPorcentaje?codigo=" + Q((string)row["col6"]));
             Assert.Equal(HttpStatusCode.OK, page.StatusCode);
-            Assert.Contains(name, page.Text());
+            var html = page.Text();
+            Assert.Contains(name, html);
+            var months = Months12(client, row);
+            Assert.True(Offered(html, months[0]));
+            // what the page sends for programmed 50 and real 40: the month's advance 40 / 50 = 80 %
+            Assert.True((bool)client.Post("Calendario/UpdateDetalleCalendario", "iddetcalen", (string)months[0]["iddetcalen"],
+                "idcalendario", (string)row["col1"], "descmes", "En", "Btn", "En", "v1r", "40", "v2p", "50", "Av1r", "40", "Av2p", "50",
+                "Avance", "80", "AvanceMesRep", "80", "Avanceanio", "33.33").Json()["activo"]);
+            months = Months12(client, row);
+            Assert.Equal(new[] { "50", "40", "80" }, new[] { "v2p", "v1r", "Avance" }.Select(k => (string)months[0][k]));
+            Assert.False(Offered(html, months[0]));
+            Assert.True(Offered(html, months[1]));
+            Assert.Equal(80, (double)client.Post("Home/BarChart", "iddetcalen", (string)row["col1"]).Json()[0]["Valor"]);
+        }
+
+        /// <summary>Whether a capture page offers a month: the page's own condition, run on the month's data.</summary>
+        static bool Offered(string page, JToken month)
+        {
+            var flags = Regex.Match(page, "todo = (true|false), prog = (true|false)");
+            var condition = Regex.Match(page, "var edita = ([^;]+);").Groups[1].Value;
+            return new Jint.Engine()
+                .Execute("var todo = " + flags.Groups[1] + ", prog = " + flags.Groups[2] + ", r = " + month + ";")
+                .Evaluate("!!(" + condition + ")").ToObject().Equals(true);
         }
 
         [Fact]
