@@ -38,9 +38,24 @@ if [ ! -f "$SAM" ]; then
     # Test passwords: no complexity, length, history or age rules.
     samba-tool domain passwordsettings set -H "$SAM" --complexity=off --min-pwd-length=0 \
         --history-length=0 --min-pwd-age=0 --max-pwd-age=0 >/dev/null
-    # Anonymous reads, for new DirectoryEntry(path) without credentials.
-    samba-tool forest directory_service dsheuristics 0000002 -H "$SAM" >/dev/null
-    samba-tool dsacl set -H "$SAM" --objectdn="$BASEDN" --sddl='(A;CI;RPLCLORC;;;AN)' >/dev/null
+fi
+# Anonymous operations refused, as in a default AD: a directory that an earlier version of this
+# script provisioned allowed anonymous reads, which let a bind with an empty password through.
+if samba-tool forest directory_service show -H "$SAM" | grep -q '^dsheuristics: 0000002$'; then
+    samba-tool forest directory_service dsheuristics 0000000 -H "$SAM" >/dev/null
+    /usr/bin/python3 - "$SAM" "$BASEDN" <<'EOF'
+import sys
+from samba.samdb import SamDB
+from samba.sd_utils import SDUtils
+from samba.auth import system_session
+from samba.param import LoadParm
+from samba.dcerpc import security
+lp = LoadParm(); lp.load_default()
+sd_utils = SDUtils(SamDB(url=sys.argv[1], session_info=system_session(), lp=lp))
+sd = sd_utils.read_sd_on_dn(sys.argv[2])
+sd.dacl_del_ace(security.descriptor.from_sddl("D:(A;CI;RPLCLORC;;;AN)", sd_utils.domain_sid).dacl.aces[0])
+sd_utils.modify_sd_on_dn(sys.argv[2], sd)
+EOF
 fi
 
 # 2. Users: name password given-name surname mail office.

@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -64,11 +66,29 @@ namespace Indicadores.Tests
             var ok = Token(App.Admin, App.AdminPassword);
             Assert.Equal(HttpStatusCode.OK, ok.StatusCode);
             Assert.False(string.IsNullOrEmpty((string)ok.Json()["access_token"]));
-            foreach (var refused in new[] { Token(App.Capturista, App.CapturistaPassword), Token(App.Admin, "mala") })
+            foreach (var refused in new[] { Token(App.Capturista, App.CapturistaPassword), Token(App.Admin, "mala"), Token(App.Admin, "") })
             {
                 Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
                 Assert.Equal("invalid_grant", (string)refused.Json()["error"]);
             }
+        }
+
+        [Fact]
+        public void ParallelSignInsAllSucceedAndLeaveTheApplicationAnswering()
+        {
+            ServicePointManager.DefaultConnectionLimit = 8;
+            var streams = Enumerable.Range(0, 4).Select(stream => Task.Run(() =>
+            {
+                for (int i = 0; i < 10; i++)
+                {
+                    if ((stream + i) % 2 == 0)
+                        Assert.Equal(HttpStatusCode.Found, App.Client().Post("AppUser/Login", "usuario", App.Capturista, "password", App.CapturistaPassword).StatusCode);
+                    else
+                        Assert.Equal(HttpStatusCode.OK, Token(App.Admin, App.AdminPassword).StatusCode);
+                }
+            })).ToArray();
+            Task.WaitAll(streams);
+            Assert.Equal(HttpStatusCode.OK, App.SignIn().Get("Home/Index").StatusCode);
         }
 
         [Fact]

@@ -13,11 +13,6 @@ namespace Indicadores.Models.Security
     /// </summary>
     public class MyAuthorizationServerProvider : OAuthAuthorizationServerProvider
     {
-        /// <summary>
-        /// One context lives as long as this provider, so its cached entities can go stale between
-        /// requests.
-        /// </summary>
-        ApplicationDbConext db = new ApplicationDbConext();
         public override async Task ValidateClientAuthentication(OAuthValidateClientAuthenticationContext context)
         {
             // Every client is accepted without checking a client id or secret.
@@ -26,6 +21,8 @@ namespace Indicadores.Models.Security
         public override async Task GrantResourceOwnerCredentials(OAuthGrantResourceOwnerCredentialsContext context)
         {
             var identity = new ClaimsIdentity(context.Options.AuthenticationType);
+            // A context per request: the one provider serves token requests that run at the same time.
+            ApplicationDbConext db = new ApplicationDbConext();
             var user = db.Acceso.Where(x => x.usuario == context.UserName).FirstOrDefault();
             Login log = new Login();
             // Checks the group before the directory call, so non-admins never reach the directory.

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using Indicadores.Models.Indicador;
 
 namespace Indicadores.Models.Sistema
@@ -15,12 +18,16 @@ namespace Indicadores.Models.Sistema
         private string _path = System.Configuration.ConfigurationManager.AppSettings["ADPath"];
         private string _filterAttribute;
         private string _domainName = System.Configuration.ConfigurationManager.AppSettings["ADDomain"];
+        private static readonly object DirectoryLock = new object();
         public bool IsAuthenticated(string userName, string password)
         {
             string domainAndUsername = _domainName + @"\" + userName;
             // The bind with these credentials happens lazily, when RefreshCache is called below.
             DirectoryEntry entry = new DirectoryEntry(_path, domainAndUsername, password);
             DirectorySearcher search = new DirectorySearcher(entry);
+            // One directory check at a time: two LDAP connections open at once crash Mono's LDAP
+            // client's reader thread and, with it, the web host.
+            Monitor.Enter(DirectoryLock);
             try
             {
                 // Bind with the entry's credentials to force authentication.
@@ -52,6 +59,7 @@ namespace Indicadores.Models.Sistema
                 // finalizer has to close them.
                 Close(search);
                 Close(entry);
+                Monitor.Exit(DirectoryLock);
             }
             return true;
         }
@@ -125,13 +133,28 @@ namespace Indicadores.Models.Sistema
         }
 
         /// <summary>
-        /// Disposes a directory object. Mono's LDAP disconnect throws NullReferenceException when
-        /// its reader thread ends at the same moment; the connection is closed by then.
+        /// Disposes a directory object. Mono's LDAP client closes a connection's socket and then
+        /// aborts its reader thread; an abort that lands while that thread handles the closed
+        /// socket crashes the runtime. Shutting the socket down first lets the reader end by
+        /// itself, and a connection without a reader closes without an abort. Where these private
+        /// fields don't exist, only Dispose runs. Mono's disconnect also throws
+        /// NullReferenceException when its reader thread ends at the same moment; the connection is
+        /// closed by then.
         /// </summary>
         private static void Close(IDisposable directoryObject)
         {
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            object ldap = directoryObject.GetType().GetField("_conn", Private)?.GetValue(directoryObject);
+            object connection = ldap?.GetType().GetField("conn", Private)?.GetValue(ldap);
+            var reader = connection?.GetType().GetField("reader", Private).GetValue(connection) as Thread;
+            var socket = connection?.GetType().GetField("socket", Private).GetValue(connection) as TcpClient;
             try
             {
+                if (reader != null && socket != null)
+                {
+                    socket.Client.Shutdown(SocketShutdown.Both);
+                    reader.Join(5000);
+                }
                 directoryObject.Dispose();
             }
             catch (NullReferenceException)
