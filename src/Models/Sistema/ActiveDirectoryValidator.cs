@@ -25,8 +25,8 @@ namespace Indicadores.Models.Sistema
             // The bind with these credentials happens lazily, when RefreshCache is called below.
             DirectoryEntry entry = new DirectoryEntry(_path, domainAndUsername, password);
             DirectorySearcher search = new DirectorySearcher(entry);
-            // One directory check at a time: two LDAP connections open at once crash Mono's LDAP
-            // client's reader thread and, with it, the web host.
+            // One directory check at a time: concurrent sign-ins wait for each other here instead of
+            // opening and closing directory connections side by side.
             Monitor.Enter(DirectoryLock);
             try
             {
@@ -146,8 +146,8 @@ namespace Indicadores.Models.Sistema
             const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
             object ldap = directoryObject.GetType().GetField("_conn", Private)?.GetValue(directoryObject);
             object connection = ldap?.GetType().GetField("conn", Private)?.GetValue(ldap);
-            var reader = connection?.GetType().GetField("reader", Private).GetValue(connection) as Thread;
-            var socket = connection?.GetType().GetField("socket", Private).GetValue(connection) as TcpClient;
+            var reader = connection?.GetType().GetField("reader", Private)?.GetValue(connection) as Thread;
+            var socket = connection?.GetType().GetField("socket", Private)?.GetValue(connection) as TcpClient;
             try
             {
                 if (reader != null && socket != null)
