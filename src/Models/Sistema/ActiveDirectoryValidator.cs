@@ -25,8 +25,8 @@ namespace Indicadores.Models.Sistema
             // The bind with these credentials happens lazily, when RefreshCache is called below.
             DirectoryEntry entry = new DirectoryEntry(_path, domainAndUsername, password);
             DirectorySearcher search = new DirectorySearcher(entry);
-            // One directory check at a time: concurrent sign-ins wait for each other here instead of
-            // opening and closing directory connections side by side.
+            // One bind and search at a time: concurrent sign-ins wait for each other here instead of
+            // talking to the directory side by side.
             Monitor.Enter(DirectoryLock);
             try
             {
@@ -55,11 +55,11 @@ namespace Indicadores.Models.Sistema
             }
             finally
             {
+                Monitor.Exit(DirectoryLock);
                 // Closes the connections now: Mono's LDAP client crashes the process when its
                 // finalizer has to close them.
                 Close(search);
                 Close(entry);
-                Monitor.Exit(DirectoryLock);
             }
             return true;
         }
