@@ -1044,11 +1044,22 @@ namespace Indicadores.Controllers
             using (var aes = Aes.Create())
             {
                 aes.Key = Encoding.UTF8.GetBytes(key);
+                // The token is IV, ciphertext and an HMAC of both: a changed or forged token is refused
+                // before anything is decrypted.
+                using (HMACSHA256 hmac = new HMACSHA256(SHA256.Create().ComputeHash(aes.Key)))
+                {
+                    if (buffer.Length < 48) throw new CryptographicException("Token no válido");
+                    byte[] mac = hmac.ComputeHash(buffer, 0, buffer.Length - 32);
+                    int diff = 0;
+                    for (int i = 0; i < 32; i++) diff |= mac[i] ^ buffer[buffer.Length - 32 + i];
+                    if (diff != 0) throw new CryptographicException("Token no válido");
+                }
+                Array.Copy(buffer, iv, 16);
                 aes.IV = iv;
                 var decryptor = aes.CreateDecryptor(aes.Key, aes.IV);
 
 
-                using (MemoryStream memoryStream = new MemoryStream(buffer))
+                using (MemoryStream memoryStream = new MemoryStream(buffer, 16, buffer.Length - 48))
                 {
                     using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
                     {
@@ -1063,13 +1074,14 @@ namespace Indicadores.Controllers
 
         public static string EncryptString(string key, string plainText)
         {
-            byte[] iv = new byte[16];
+            byte[] iv;
             byte[] array;
 
             using (var aes = Aes.Create())
             {
                 aes.Key = Encoding.UTF8.GetBytes(key);
-                aes.IV = iv;
+                // A new random IV for each token; it goes in front of the ciphertext.
+                iv = aes.IV;
 
                 var encryptor = aes.CreateEncryptor(aes.Key, aes.IV);
 
@@ -1084,6 +1096,11 @@ namespace Indicadores.Controllers
 
                         array = memoryStream.ToArray();
                     }
+                }
+                array = iv.Concat(array).ToArray();
+                using (HMACSHA256 hmac = new HMACSHA256(SHA256.Create().ComputeHash(aes.Key)))
+                {
+                    array = array.Concat(hmac.ComputeHash(array)).ToArray();
                 }
             }
 

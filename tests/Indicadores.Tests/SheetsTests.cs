@@ -296,8 +296,10 @@ namespace Indicadores.Tests
             set("idestaus", "1"); set("idarbol", arbol.ToString()); set("idcampo", "actividad11"); set("orden", "31"); set("idcategoria", "2");
             var created = client.Post("Ficha/CreateCalendario", sheet.ToArray()).Json();
             Assert.True((bool)created["activo"]);
-            Assert.Equal(idarbol, (string)created["CrypArbol"]);
-            Assert.Equal(categoria, (string)created["CrypCateg"]);
+            // tokens carry a random IV: the same id gives another token each time, which opens the same records
+            Assert.NotEqual(categoria, (string)client.Post("Home/Encript", "idcategoria", "2").Json()["Var1"]);
+            Assert.Equal(fin, (string)client.Post("Arbol/GetArbol", "idarbol", (string)created["CrypArbol"]).Json()["listafin"][0]["desc"]);
+            Assert.Contains("<option value=\"2\">PP</option>", client.Get("Ficha/Completa?idcategoria=" + Q((string)created["CrypCateg"])).Text());
 
             // the node now has its sheet: ArbolFicha marks it and opens Ficha/Editar
             Assert.Contains("fa-check-circle", (string)client.Post("Arbol/GetArbol", "idarbol", idarbol).Json()["listacomponente"][0]["total"]);
@@ -310,7 +312,7 @@ namespace Indicadores.Tests
             Assert.Equal(arbol, (int)pp["col17"]);
             Assert.Equal("31", (string)pp["col4"]);
             var link = client.Post("Home/EncriptArbol", "idcategoria", (string)pp["col18"], "idarbol", (string)pp["col17"]).Json();
-            Assert.Equal(idarbol, (string)link["Var2"]);
+            Assert.Equal(fin, (string)client.Post("Arbol/GetArbol", "idarbol", (string)link["Var2"]).Json()["listafin"][0]["desc"]);
 
             // editing the problem tree
             Assert.Equal(HttpStatusCode.OK, client.Get("Arbol/EditarArbol?idarbol=" + Q(idarbol) + "&idcategoria=" + Q(categoria)).StatusCode);
