@@ -695,6 +695,7 @@ namespace Indicadores.Controllers
         }
 
 
+        [System.Web.Mvc.Authorize]
         public JsonResult Encript(string idcategoria)
         {
             Encrip s = new Encrip();

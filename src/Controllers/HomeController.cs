@@ -32,6 +32,7 @@ namespace Indicadores.Controllers
         {
             return View();
         }
+        [System.Web.Mvc.Authorize]
         public JsonResult Encript(string idcategoria)
         {
             Encrip me = new Encrip();
@@ -44,6 +45,7 @@ namespace Indicadores.Controllers
             }
             return Json(me);
         }
+        [System.Web.Mvc.Authorize]
         public JsonResult EncriptArbol(string idcategoria, string idarbol)
         {
             Encrip me = new Encrip();

@@ -20,6 +20,15 @@ namespace Indicadores.Tests
                 Assert.Equal(HttpStatusCode.Found, answer.StatusCode);
                 Assert.EndsWith("/AppUser/Login", answer.Headers.Location.ToString());
             }
+            // ids are encrypted and catalogs changed for signed-in users only
+            foreach (var url in new[] { "Home/Encript", "Home/EncriptArbol", "Arbol/Encript", "Categoria/Create", "DimensionIndicador/Update",
+                "FrecuenciaMed/Borra", "MetodoCalculo/Create", "NivelObjetivo/Create", "SentidoIndicador/Create",
+                "Secretarias/CreateSecretaria", "Direcciones/CreateDireccion", "ObjetivoEstrategico/Create" })
+            {
+                var answer = client.Post(url, "idcategoria", "3", "idarbol", "1", "descripcion", "Anónimo", "id", "1", "idsecretaria", "13", "ideje", "1");
+                Assert.Equal(HttpStatusCode.Found, answer.StatusCode);
+                Assert.Contains("/AppUser/Login", answer.Headers.Location.ToString());
+            }
         }
 
         [Fact]

@@ -25,6 +25,7 @@ namespace Indicadores.Controllers.Catalogos
         {
             return View();
         }
+        [Autorizacion]
         [HttpPost]
         public JsonResult Borra(int id)
         {
@@ -56,6 +57,7 @@ namespace Indicadores.Controllers.Catalogos
             return Json(textItem, JsonRequestBehavior.AllowGet);
         }
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult Create(string descripcion)
         {
@@ -87,6 +89,7 @@ namespace Indicadores.Controllers.Catalogos
             }
             return Json(textItem, JsonRequestBehavior.AllowGet);
         }
+        [Autorizacion]
         [HttpPost]
         public JsonResult Update(string descripcion, int id)
         {

@@ -28,6 +28,7 @@ namespace Indicadores.Controllers.Catalogos
             return View();
         }
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult BorraDirecc(int id)
         {
@@ -65,6 +66,7 @@ namespace Indicadores.Controllers.Catalogos
             return Json(resultado, JsonRequestBehavior.AllowGet);
         }
         
+        [Autorizacion]
         [HttpPost]
         public JsonResult CreateDireccion(string descripcion,int idsecretaria)
         {
@@ -106,6 +108,7 @@ namespace Indicadores.Controllers.Catalogos
         }
         
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult UpdateDireccion(int idDireccion, string descripcion, int idSecretaria)
         {

@@ -22,6 +22,7 @@ namespace Indicadores.Controllers.Catalogos
         {
             return View();
         }
+        [Autorizacion]
         [HttpPost]
         public JsonResult Borra(int id)
         {
@@ -54,6 +55,7 @@ namespace Indicadores.Controllers.Catalogos
             }
             return Json(respuesta,JsonRequestBehavior.AllowGet);
         }
+        [Autorizacion]
         [HttpPost]
         public JsonResult Create(string descripcion)
         {
@@ -87,6 +89,7 @@ namespace Indicadores.Controllers.Catalogos
             }
             return Json(respuesta,JsonRequestBehavior.AllowGet);
         }
+        [Autorizacion]
         [HttpPost]
         public JsonResult Update(string descripcion,int id)
         {

@@ -23,6 +23,7 @@ namespace Indicadores.Controllers.Catalogos
             return View();
         }
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult Borra(int id)
         {
@@ -57,6 +58,7 @@ namespace Indicadores.Controllers.Catalogos
         }
 
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult Create(string descripcion)
         {
@@ -90,6 +92,7 @@ namespace Indicadores.Controllers.Catalogos
             return Json(answer, JsonRequestBehavior.AllowGet);
         }
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult Update(string descripcion, int id)
         {

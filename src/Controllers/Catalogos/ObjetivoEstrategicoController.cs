@@ -29,6 +29,7 @@ namespace Indicadores.Controllers.Catalogos
             return View();
         }
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult Borra(int id)
         {
@@ -61,6 +62,7 @@ namespace Indicadores.Controllers.Catalogos
             return Json(answer, JsonRequestBehavior.AllowGet);
         }
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult Create(string descripcion, int ideje)
         {
@@ -96,6 +98,7 @@ namespace Indicadores.Controllers.Catalogos
         }
 
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult Update(int idobjetiv, string descripcion, int ideje)
         {

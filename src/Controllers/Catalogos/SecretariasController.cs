@@ -29,6 +29,7 @@ namespace Indicadores.Controllers.Catalogos
         }
 
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult BorraSecretaria(int id)
         {
@@ -64,6 +65,7 @@ namespace Indicadores.Controllers.Catalogos
 
             return Json(resultado, JsonRequestBehavior.AllowGet);
         }
+        [Autorizacion]
         [HttpPost]
         public JsonResult CreateSecretaria(string descripcion)
         {
@@ -101,6 +103,7 @@ namespace Indicadores.Controllers.Catalogos
             return Json(resultado, JsonRequestBehavior.AllowGet);
         }
 
+        [Autorizacion]
         [HttpPost]
         
         public JsonResult UpdateSecretaria(string descripcion, int idSecretaria)

@@ -29,6 +29,7 @@ namespace Indicadores.Controllers.Catalogos
         }
 
 
+        [Autorizacion]
         [HttpPost]
         public JsonResult Borra(int id)
         {
@@ -64,6 +65,7 @@ namespace Indicadores.Controllers.Catalogos
 
             return Json(resultado, JsonRequestBehavior.AllowGet);
         }
+        [Autorizacion]
         [HttpPost]
         public JsonResult Create(string descripcion)
         {
@@ -101,6 +103,7 @@ namespace Indicadores.Controllers.Catalogos
             return Json(resultado, JsonRequestBehavior.AllowGet);
         }
 
+        [Autorizacion]
         [HttpPost]
         
         public JsonResult Update(string descripcion, int id)
