@@ -804,7 +804,7 @@ namespace Indicadores.Controllers
 
             SelectList SLEjecutora = new SelectList(ProgramProg, "idpp", "descripcion");
 
-            return Json(new SelectList(SLEjecutora.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(SLEjecutora.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
 
         }
     }

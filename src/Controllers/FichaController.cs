@@ -928,7 +928,7 @@ namespace Indicadores.Controllers
                 lista = lista.Where(x => x.doble == 1);
             }
             SelectList model = new SelectList(lista.OrderBy(s => s.descripcion), "idtipoind", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
 
         }
 
@@ -937,7 +937,7 @@ namespace Indicadores.Controllers
         {
 
             SelectList model = new SelectList(db.CatDimensions.Where(x => x.activo == true).OrderBy(s => s.descripcion), "iddimensind", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetFrecuencia()
@@ -945,7 +945,7 @@ namespace Indicadores.Controllers
 
             SelectList model = new SelectList(db.CatFrecuenciaMeds.Where(x => x.activo == true)
                 .OrderBy(s => s.idfrecuencia), "idfrecuencia", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
 
@@ -957,7 +957,7 @@ namespace Indicadores.Controllers
                 cat = cat.Where(x => x.idsecretaria == User.Identity.GetIdSecretaria()).ToList();
             }
             SelectList model = new SelectList(cat, "idpp", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
 
@@ -973,7 +973,7 @@ namespace Indicadores.Controllers
            
             SelectList model = new SelectList(cat.OrderBy(s => s.descripcion), "idSecretaria", "descripcion");
 
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetCategoria()
@@ -987,14 +987,14 @@ namespace Indicadores.Controllers
         {
         
             SelectList model = new SelectList(db.CatEjes.Where(x => x.activo == true).OrderBy(s => s.ideje), "ideje", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetCapGasto()
         {
         
             SelectList model = new SelectList(db.CatGasto.Where(x => x.activo == true).OrderBy(s => s.idcap), "idcap", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
 
@@ -1004,7 +1004,7 @@ namespace Indicadores.Controllers
         {
 
             SelectList model = new SelectList(db.CatObj_Estrat.Where(x => x.ideje == id && x.activo == true).OrderBy(s => s.idobjetiv), "idobjetiv", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
 
@@ -1018,14 +1018,14 @@ namespace Indicadores.Controllers
                 lista = lista.Where(x => x.doble == 1);
             }
             SelectList model = new SelectList(lista.Where(x => x.activo == true).OrderBy(s => s.descripcion), "idnivelobj", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetMetodoCalc()
         {
 
             SelectList model = new SelectList(db.CatMetodoCal.Where(x => x.activo == true).OrderBy(s => s.descripcion), "idmetcal", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
         public String getkey()
@@ -1110,7 +1110,7 @@ namespace Indicadores.Controllers
         public JsonResult GetDirecciones(int id)
         {
             SelectList model = new SelectList(db.CatDirecciones.Where(x => x.idsecretaria == id && x.estatus == true ).OrderBy(s => s.descripcion), "idDireccion", "descripcion");
-            return Json(new SelectList(model.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(model.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
 

@@ -417,30 +417,30 @@ namespace Indicadores.Controllers
         public JsonResult GetEje()
         {
             var s = new SelectList(db.CatEjes.Where(x=>x.activo==true).OrderBy(c => c.descripcion), "ideje", "descripcion");
-            var datos = new SelectList(s.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet);
-            return Json(datos);
+            var datos = new SelectList(s.ToList(), "Value", "Text");
+            return Json(datos, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetSecretarias()
         {
             var prev = db.CatSecretarias.Where(x=>x.estatus==true).ToList();
             var s = new SelectList(prev.OrderBy(c => c.descripcion), "idSecretaria", "descripcion");
-            var datos = new SelectList(s.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet);
-            return Json(datos);
+            var datos = new SelectList(s.ToList(), "Value", "Text");
+            return Json(datos, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetSentidoIndicador()
         {
             var s = new SelectList(db.CatSentidoInd.Where(x=>x.activo==true).OrderBy(c => c.descripcion), "idsentido", "descripcion");
-            var datos = new SelectList(s.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet);
-            return Json(datos);
+            var datos = new SelectList(s.ToList(), "Value", "Text");
+            return Json(datos, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetFrecuencia()
         {
             var s = new SelectList(db.CatFrecuenciaMeds.Where(x=>x.activo==true && x.idfrecuencia >=3 && x.idfrecuencia <=5).OrderBy(c => c.idfrecuencia), "idfrecuencia", "descripcion");
-            var datos = new SelectList(s.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet);
-            return Json(datos);
+            var datos = new SelectList(s.ToList(), "Value", "Text");
+            return Json(datos, JsonRequestBehavior.AllowGet);
         }
 
         protected override void Dispose(bool disposing)

@@ -112,8 +112,13 @@ namespace Indicadores.Tests
             fields.AddRange(new[] { idName, id });
             Assert.Equal("1", (string)client.Post(c + "/" + update, fields.ToArray()).Json());
             Assert.Equal(name + " editado", (string)client.DataTables(c + "/GetTableData", name)["data"].Single()["descripcion"]);
+            Func<string> direcciones = () => client.Get("Direcciones/GetDirecciones?id=14").Text(); // the dropdown, also by GET
+            if (c == "Direcciones")
+                Assert.Contains(name + " editado", direcciones());
             Assert.Equal("1", (string)client.Post(c + "/" + borra, "id", id).Json());
             Assert.Empty(client.DataTables(c + "/GetTableData", name)["data"]);
+            if (c == "Direcciones")
+                Assert.DoesNotContain(name, direcciones());
         }
 
         [Fact]

@@ -167,15 +167,15 @@ namespace Indicadores.Controllers.Catalogos
 
         public JsonResult GetDirecciones(int id)
         {
-            var direcciones = new SelectList(db.CatDirecciones.Where(x => x.idsecretaria ==id).OrderBy(s => s.descripcion), "idDireccion", "descripcion");
-            return Json(new SelectList(direcciones.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            var direcciones = new SelectList(db.CatDirecciones.Where(x => x.idsecretaria ==id && x.estatus == true).OrderBy(s => s.descripcion), "idDireccion", "descripcion");
+            return Json(new SelectList(direcciones.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult GetSecretarias()
         {
             var secretaria = new SelectList(
                db.CatSecretarias.Where(x => x.estatus==true).OrderBy(s => s.descripcion), "idSecretaria", "descripcion");
-            return Json(new SelectList(secretaria.ToList(), "Value", "Text", JsonRequestBehavior.AllowGet));
+            return Json(new SelectList(secretaria.ToList(), "Value", "Text"), JsonRequestBehavior.AllowGet);
         }
 
         [HttpPost]
