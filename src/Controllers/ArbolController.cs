@@ -617,7 +617,7 @@ namespace Indicadores.Controllers
                     {
 
                         /////established 1 is avaible to edit first info
-                        string hola = lsArbol.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
+                        string hola = lsArbol.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
                         if (!string.IsNullOrEmpty(hola))//<> null
                         {
                             valida.val1 = "1";
@@ -653,7 +653,7 @@ namespace Indicadores.Controllers
 
 
                         /////established 1 is avaible to edit first info
-                        string hola = lsDArbol.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
+                        string hola = lsDArbol.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
                         if (!string.IsNullOrEmpty(hola))//<> null
                         {
                             valida.val1 = "1";

@@ -63,7 +63,7 @@ namespace Indicadores.Controllers
                                select new
                                {
                                    id = p.id,
-                                   fecha = p.fecha.ToString().Substring(0, 10),
+                                   fecha = p.fecha.ToShortDateString(),
                                    usuario = p.Acceso.usuario,
                                    componente = p.componente,
                                    parametro = EncryptString(getkey(), p.parametro),
@@ -439,6 +439,15 @@ namespace Indicadores.Controllers
             public Calendario Calendario { get; set; }
             [JsonProperty("update")]
             public DetCalendario DetCalendario { get; set; }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

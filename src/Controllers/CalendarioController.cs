@@ -47,6 +47,8 @@ namespace Indicadores.Controllers
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "ValidaFicha";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 //Aqui grabmos la bitacora
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
@@ -484,6 +486,11 @@ namespace Indicadores.Controllers
                 int pageSize = Convert.ToInt32(Request.Form.GetValues("length")[0]);
                 string iddireccion = Request.Form.GetValues("columns[1][search][value]").FirstOrDefault();
                 string idsecretaria = Request.Form.GetValues("columns[2][search][value]").FirstOrDefault();
+                // An unset direction filter may come as "null": it means every direction.
+                if (iddireccion == null || iddireccion == "null")
+                {
+                    iddireccion = "";
+                }
 
 
                 var data = db.Calendario.Include(d => d.CatObj_Estrat).Include(e => e.CatObj_Estrat.CatEje).Where(x => x.activo == true && x.idarbol == 0).ToList();
@@ -615,7 +622,7 @@ namespace Indicadores.Controllers
                         {
                             lst =
                                 orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase)
-                                ? data.OrderBy(d => d.Ficha.iddireccion).ThenBy(p => p.Ficha.contador).ToList()
+                                ? data.OrderByDescending(d => d.Ficha.iddireccion).ThenByDescending(p => p.Ficha.contador).ToList()
                                 : data.OrderBy(d => d.Ficha.iddireccion).ThenBy(p => p.Ficha.contador).ToList();
                             break;
                         }
@@ -660,7 +667,7 @@ namespace Indicadores.Controllers
                         {
                             lst =
                                 orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase)
-                                ? data.OrderBy(d => d.idarbol).ThenBy(p => p.orden).ToList()
+                                ? data.OrderByDescending(d => d.idarbol).ThenByDescending(p => p.orden).ToList()
                                 : data.OrderBy(d => d.idarbol).ThenBy(p => p.orden).ToList();
                             break;
                         }
@@ -1099,7 +1106,7 @@ namespace Indicadores.Controllers
                             lst =
                                 orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase)
                                 ? data.OrderByDescending(d => d.idcalendario).ToList()
-                                : data.OrderByDescending(d => d.idcalendario).ToList();
+                                : data.OrderBy(d => d.idcalendario).ToList();
                             break;
                         }
                     default:
@@ -1107,7 +1114,7 @@ namespace Indicadores.Controllers
                             lst =
                                 orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase)
                                 ? data.OrderByDescending(p => p.idcalendario).ToList()
-                                : data.OrderByDescending(p => p.idcalendario).ToList();
+                                : data.OrderBy(p => p.idcalendario).ToList();
                             break;
                         }
                 }

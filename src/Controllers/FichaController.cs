@@ -296,6 +296,8 @@ namespace Indicadores.Controllers
                 NuevoRegistro.activo = false;
                 Json.activo = false;
                 bitacora.fecha = DateTime.Now; bitacora.idacceso = 1; bitacora.sentencia =r; bitacora.componente = "ErrorUpdateficha";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
                 

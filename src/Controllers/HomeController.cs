@@ -497,7 +497,7 @@ namespace Indicadores.Controllers
                 {
                     if (Dinamico.LastOrDefault().creado == true)
                     {
-                        var det = Dinamico.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
+                        var det = Dinamico.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
                         if (!string.IsNullOrEmpty(det))
                         {
                             me.val1 = "1";
@@ -521,7 +521,7 @@ namespace Indicadores.Controllers
                     var Actividad = db.DetActividad.Include(x => x.Calendario).Where(x => x.idarbol == arbolid && x.idcampo == idcampo).ToList();
                     if (Actividad.LastOrDefault().creado == true)
                     {
-                        var det = Actividad.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
+                        var det = Actividad.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
                         if (!string.IsNullOrEmpty(det))
                         {
                             me.val1 = "1";
@@ -592,7 +592,7 @@ namespace Indicadores.Controllers
             int code = Int32.Parse(decryptedText);
             Paragraph paragraph = new Paragraph(Chunk.Newline);
             Document doc = new Document(PageSize.Letter, 10, 10, 30, 10);
-            string pdfpath = Server.MapPath("~/Archivos/" + code + ".pdf");
+            string pdfpath = Server.MapPath("~/Archivos/" + code + "-" + Guid.NewGuid() + ".pdf");
             PdfWriter writer = PdfWriter.GetInstance(doc,
             new FileStream(pdfpath, FileMode.Create));
             try
@@ -1218,7 +1218,7 @@ namespace Indicadores.Controllers
             Document doc = new Document(PageSize.Letter);
             doc.SetMargins(0, 0, 25, 10);
 
-            string pdfpath = Server.MapPath("~/Archivos/" + code + ".pdf");
+            string pdfpath = Server.MapPath("~/Archivos/" + code + "-" + Guid.NewGuid() + ".pdf");
             PdfWriter writer = PdfWriter.GetInstance(doc,
             new FileStream(pdfpath, FileMode.Create));
             try

@@ -92,6 +92,7 @@ namespace Indicadores.Tests
             Assert.Single(client.DataTables("Calendario/GetTableData", name, 0, "asc", 100, "", "2", "13")["data"]);
             Assert.Empty(client.DataTables("Calendario/GetTableData", name, 0, "asc", 100, "", "1", "13")["data"]);
             Assert.Empty(client.DataTables("Calendario/GetTableData", name, 0, "asc", 100, "", "", "14")["data"]);
+            Assert.Single(client.DataTables("Calendario/GetTableData", name, 0, "asc", 100, "", "null", "13")["data"]); // unset dirección
             // validate and delete from the list
             Assert.Equal("1", (string)client.Post("Calendario/ValidaFicha", "code", (string)row["col6"], "estatus", "1").Json());
             Assert.Equal(1, (int)PoaRow(client, name)["col9"]);

@@ -51,6 +51,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "Borracategoria";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = System.Data.Entity.EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -84,6 +86,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "CreateCategoria";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = System.Data.Entity.EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -117,6 +121,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "UpdateCagtegoria";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = System.Data.Entity.EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -222,6 +228,15 @@ namespace Indicadores.Controllers.Catalogos
                 db.SaveChanges();
             }
             return lstSorted;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -51,6 +51,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "BorraDimensionInd";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = System.Data.Entity.EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -84,7 +86,10 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "CreateDimensionInd";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = System.Data.Entity.EntityState.Detached);
                 db.Bitacora.Add(bitacora);
+                db.SaveChanges();
             }
             return Json(textItem, JsonRequestBehavior.AllowGet);
         }
@@ -116,6 +121,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "UpdateDimensionInd";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = System.Data.Entity.EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -221,6 +228,15 @@ namespace Indicadores.Controllers.Catalogos
                 db.SaveChanges();
             }
             return lstSorted;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -59,6 +59,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "BorraDirecc";
 
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -101,7 +103,10 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "CreateDireccion";
 
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
+                db.SaveChanges();
             }
 
             return Json(resultado, JsonRequestBehavior.AllowGet);
@@ -145,6 +150,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "UpdateDireccion";
 
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -274,6 +281,15 @@ namespace Indicadores.Controllers.Catalogos
                 db.SaveChanges();
             }
             return lst;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -50,6 +50,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = e.Message;
                 bitacora.componente = "BorraFrecuencia";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -84,6 +86,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = e.Message;
                 bitacora.componente = "CreateFrecuencia";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -119,6 +123,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = e.Message;
                 bitacora.componente = "UpdateFrecuencia";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -218,6 +224,15 @@ namespace Indicadores.Controllers.Catalogos
                 db.Bitacora.Add(bitacora);
             }
             return lst;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -50,6 +50,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = e.Message;
                 bitacora.componente = "BorraMetodoCalc";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -83,6 +85,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = e.Message;
                 bitacora.componente = "CreateMetodoCalc";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -117,6 +121,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = e.Message;
                 bitacora.componente = "UpdateMetodoCalc";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -217,6 +223,15 @@ namespace Indicadores.Controllers.Catalogos
                 db.SaveChanges();
             }
             return lst;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -51,6 +51,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "BorraNivelObj";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -86,6 +88,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "CreateNivelObj";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -121,6 +125,8 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.idacceso = 1;
                 bitacora.sentencia = ex.Message;
                 bitacora.componente = "UpdateNivelObj";
+                // The change that failed is dropped, so that the log row below can be saved.
+                db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
             }
@@ -221,6 +227,15 @@ namespace Indicadores.Controllers.Catalogos
             }
 
             return data_colonnes;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
     }
