@@ -175,7 +175,7 @@ namespace Indicadores.Controllers
                                 fs.Close();
                                 sentFileC = null; //limpiando de memoria
 
-                                ind.tipo = file.ContentType;
+                                ind.tipo = MimeMapping.GetMimeMapping(name);
                                 ind.path = customPathSP;
                                 ind.nombrearchivo = name;
 

@@ -65,7 +65,7 @@ namespace Indicadores.Controllers
                  List<DetActividad> actividad= db.DetActividad.Where(x => x.idarbol == idarbol && x.idcampo == idcampo).ToList();
                 if (actividad.Count>0)
                 {
-                    if (arbolCal.LastOrDefault().idcalendario != null)
+                    if (arbolCal.LastOrDefault()?.idcalendario != null)
                     {
                         int idficha = arbolCal.LastOrDefault().Calendario.idficha.Value;
                         Ficha tablaficha = db.Ficha.Find(idficha);
@@ -780,11 +780,11 @@ namespace Indicadores.Controllers
         public JsonResult GetFicha(Fichanueva NuevoRegistro)
         {
 
-            Ficha f = db.Ficha.Find();
+            Ficha f = db.Ficha.Find(NuevoRegistro.idficha);
 
             try {
 
-                if (f.idcategoria == null)
+                if (f.idcategoria != null)
                 {
                     NuevoRegistro.idcategoria = f.idcategoria.Value;
                 }
@@ -792,7 +792,7 @@ namespace Indicadores.Controllers
                 {
                     NuevoRegistro.idcategoria = 0;
                 }
-                if (f.iddireccion == null)
+                if (f.iddireccion != null)
                 {
                     NuevoRegistro.idDireccion = f.iddireccion.Value;
                 }
@@ -800,7 +800,7 @@ namespace Indicadores.Controllers
                 {
                     NuevoRegistro.idDireccion = 0;
                 }
-                if (f.idobjetiv == null)
+                if (f.idobjetiv != null)
                 {
                     NuevoRegistro.idobjetiv = f.idobjetiv.Value;
                 }
@@ -812,7 +812,7 @@ namespace Indicadores.Controllers
                 NuevoRegistro.nombindi = f.nombindi;
                 NuevoRegistro.descindicador = f.descindicador;
                 NuevoRegistro.idnivelobj = f.idnivelobj.Value;
-                if (f.idnivelobj==null)
+                if (f.idnivelobj != null)
                 {
                     NuevoRegistro.idnivelobj = f.idnivelobj.Value;
                 }
@@ -821,7 +821,7 @@ namespace Indicadores.Controllers
                     NuevoRegistro.idnivelobj = 0;
                 }
                 NuevoRegistro.obj_resnarr = f.obj_resnarr;
-                if (f.idtipoind == null)
+                if (f.idtipoind != null)
                 {
                     NuevoRegistro.idtipoind = f.idtipoind.Value;
                 }
@@ -829,7 +829,7 @@ namespace Indicadores.Controllers
                 {
                     NuevoRegistro.idtipoind = 0;
                 }
-                if (f.iddimensind == null)
+                if (f.iddimensind != null)
                 {
                     NuevoRegistro.iddimensind = f.iddimensind.Value;
                 }
@@ -837,7 +837,7 @@ namespace Indicadores.Controllers
                 {
                     NuevoRegistro.iddimensind = 0;
                 }
-                if (f.idfrecuencia == null)
+                if (f.idfrecuencia != null)
                 {
                     NuevoRegistro.idfrecuencia = f.idfrecuencia.Value;
                 }
@@ -847,14 +847,14 @@ namespace Indicadores.Controllers
                 }
                 NuevoRegistro.unidadmedidavalor = f.unidadmedidavalor;
                 NuevoRegistro.metavalor = f.metavalor;
-                if (f.anio == null)
+                if (f.anio != null)
                 {
                     NuevoRegistro.anio = f.anio.Value;
                 }
                 else {
                     NuevoRegistro.anio = 0;
                 }
-                if (f.idsentido == null)
+                if (f.idsentido != null)
                 {
                     NuevoRegistro.idsentido = f.idsentido.Value;
                 }

@@ -55,12 +55,11 @@ namespace Indicadores.Controllers
                     registro.Categoria = rec.Ficha.CatNivObjetiv.descripcion;
                     registro.UnidadDeMedidaDerivada = rec.unidadmedidameta;
                     registro.MetaEnCantidad = rec.meta;
-                    // LastOrDefault returns null when no row has a value, and .avancemesrep then
-                    // throws, so a goal without any reported progress fails the whole list.
-                    registro.AvanceAcumuladoMes = rec.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
+                    // A goal without any reported progress gets no month or year value.
+                    registro.AvanceAcumuladoMes = rec.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
                     // Month and year progress can come from different detail rows, since each
                     // takes the last row that is non-null for its own field.
-                    registro.AvanceAnio = rec.DetalleCalendario.Where(x => x.avanceanio != null).LastOrDefault().avanceanio;
+                    registro.AvanceAnio = rec.DetalleCalendario.Where(x => x.avanceanio != null).LastOrDefault()?.avanceanio;
                    
                     list.Add(registro);
                 }

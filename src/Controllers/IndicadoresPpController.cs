@@ -61,12 +61,11 @@ namespace Indicadores.Controllers
                     registro.Categoria = rec.Ficha.CatNivObjetiv.descripcion;
                     registro.UnidadDeMedidaDerivada = rec.unidadmedidameta;
                     registro.MetaEnCantidad = rec.meta;
-                    // If a goal has no detail row with a month value, LastOrDefault gives null and
-                    // the dereference throws, so one such goal fails the response.
-                    registro.AvanceAcumuladoMes = rec.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
+                    // A goal with no detail row with a month value gets none.
+                    registro.AvanceAcumuladoMes = rec.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
                     // Year progress is taken on its own and may come from a different row than the
                     // month value.
-                    registro.AvanceAnio = rec.DetalleCalendario.Where(x => x.avanceanio != null).LastOrDefault().avanceanio;
+                    registro.AvanceAnio = rec.DetalleCalendario.Where(x => x.avanceanio != null).LastOrDefault()?.avanceanio;
 
                     list.Add(registro);
                 }

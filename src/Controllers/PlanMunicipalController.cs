@@ -284,16 +284,24 @@ namespace Indicadores.Controllers
             try
             {
                 Tb_Indicador tb1 = db.Tb_Indicador.Find(tb_Indicador.idindicador);
+                // Only an administrator or the indicator's secretaría edits it (the rows GetTableData lists).
+                if (User.Identity.GetIdGrupo() != 1 && tb1.idsecretaria != User.Identity.GetIdSecretaria())
+                {
+                    tb_Indicador.activo = false;
+                    return Json(tb_Indicador);
+                }
                 int mes = int.Parse(DateTime.Now.ToString("MM"));                
-                var existe=  db.detalleindicadors.Where(x => x.idindicador == tb_Indicador.idindicador && x.mescurso == mes).ToList();            
+                // The period of this month of this year: descmes ends with its year (Dc2023, 122026).
+                string anio = DateTime.Now.Year.ToString();
+                var existe=  db.detalleindicadors.Where(x => x.idindicador == tb_Indicador.idindicador && x.mescurso == mes && x.descmes.EndsWith(anio)).ToList();            
 
                 if (existe.Count()>0)
                 {
                     var lasmodificacion=existe.LastOrDefault().iddetindic;
                     detalleindicador detalle =db.detalleindicadors.Find(lasmodificacion);
                     detalle.idindicador = tb_Indicador.idindicador;
-                    detalle.resultado = (double)tb_Indicador.resultado;
-                    detalle.resulvariacion = (double)tb_Indicador.resulvariacion;
+                    detalle.resultado = tb_Indicador.resultado ?? 0;
+                    detalle.resulvariacion = tb_Indicador.resulvariacion ?? 0;
                     detalle.observaciones = tb_Indicador.observaciones;
                     detalle.mescurso =mes;                    
                     detalle.activo = true;
@@ -304,8 +312,8 @@ namespace Indicadores.Controllers
                 {
                     detalleindicador detalle = new detalleindicador();
                     detalle.idindicador = tb_Indicador.idindicador;
-                    detalle.resultado = (double)tb_Indicador.resultado;
-                    detalle.resulvariacion = (double)tb_Indicador.resulvariacion;
+                    detalle.resultado = tb_Indicador.resultado ?? 0;
+                    detalle.resulvariacion = tb_Indicador.resulvariacion ?? 0;
                     detalle.observaciones = tb_Indicador.observaciones;
                     detalle.mescurso =mes;                   
                     detalle.descmes = DateTime.Now.ToString("MMyyyy");
@@ -352,6 +360,11 @@ namespace Indicadores.Controllers
                     valvaria = Convert.ToDouble(variacion);
                 }
                 detalleindicador detalle = db.detalleindicadors.Find(id);
+                // Only an administrator or the indicator's secretaría records its progress.
+                if (User.Identity.GetIdGrupo() != 1 && detalle.Tb_Indicador.idsecretaria != User.Identity.GetIdSecretaria())
+                {
+                    return Json("0");
+                }
                 detalle.idindicador =detalle.idindicador;
                 detalle.resultado =   valresul;
                 detalle.resulvariacion = valvaria;
@@ -548,7 +561,7 @@ namespace Indicadores.Controllers
                             fx.Close();
                             result = null;
 
-                            detalle.tipo = itemData2.ContentType;
+                            detalle.tipo = MimeMapping.GetMimeMapping(NombreFile);
                              detalle.path = saveLocation;
                             detalle.nombrearchivo = NombreFile;
                             resultado= resultado.Replace("%", "");

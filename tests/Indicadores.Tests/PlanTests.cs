@@ -88,6 +88,8 @@ namespace Indicadores.Tests
             return respuesta.Content.ReadAsByteArrayAsync().Result;
         }
 
+        const string Docx = "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
+
         static byte[] Bytes(string texto)
         {
             return Encoding.UTF8.GetBytes(texto);
@@ -126,6 +128,17 @@ namespace Indicadores.Tests
             var mes = Historial(client, fila).Last(x => (bool)x["captura"]);
             Assert.Equal("45", (string)mes["resultado"]);
             Assert.Equal("Editado", (string)mes["observaciones"]);
+            // the edit lands on this year's period; earlier years' periods of the same month keep theirs
+            Assert.EndsWith(DateTime.Now.Year.ToString(), (string)mes["desmes"]);
+            Assert.All(Historial(client, fila).Where(x => !((string)x["desmes"]).EndsWith(DateTime.Now.Year.ToString())),
+                x => Assert.Equal("0", (string)x["resultado"]));
+
+            // now of Obras Públicas: a user of another secretaría neither edits it nor records its progress
+            var otro = App.SignIn(App.Capturista, App.CapturistaPassword);
+            Assert.False((bool)EditaRegistro(otro, fila, "99")["activo"]);
+            Assert.Equal("0", (string)otro.Post("PlanMunicipal/GuardaAvance", "id", (string)mes["iddetindic"],
+                "resultado", "99", "comentario", "Ajeno", "variacion", "1").Json());
+            Assert.Equal("45", (string)Historial(client, fila).Last(x => (bool)x["captura"])["resultado"]);
         }
 
         [Fact]
@@ -147,6 +160,8 @@ namespace Indicadores.Tests
             Assert.Equal("1", (string)client.Post("PlanMunicipal/GuardaAvance", "id", (string)mes["iddetindic"],
                 "resultado", "15", "comentario", "Avance del mes", "variacion", "1").Json());
             Assert.Equal("15", (string)Historial(client, fila).Single()["resultado"]);
+            Assert.Equal("1", (string)App.SignIn(App.Capturista, App.CapturistaPassword).Post("PlanMunicipal/GuardaAvance",
+                "id", (string)mes["iddetindic"], "resultado", "16", "comentario", "Avance del mes", "variacion", "1").Json());
         }
 
         [Fact]
@@ -182,14 +197,15 @@ namespace Indicadores.Tests
 
             // a second file asks first, then replaces
             var segundo = Bytes("%PDF-1.4 otra evidencia " + Guid.NewGuid());
-            respuesta = Sube(client, "PlanMunicipal/UploadFile", "evidencia2.pdf", segundo,
+            respuesta = Sube(client, "PlanMunicipal/UploadFile", "evidencia2.docx", segundo,
                 "idindicador", code, "remplazo", "false", "resultado", "36", "comentario", "Reemplazo", "variacion", "3");
             Assert.Equal(2, (int)respuesta["IdError"]);
             Assert.Equal(primero, Documento(client, "PlanMunicipal/getDocument?name=" + Uri.EscapeDataString(code)));
-            respuesta = Sube(client, "PlanMunicipal/UploadFile", "evidencia2.pdf", segundo,
+            respuesta = Sube(client, "PlanMunicipal/UploadFile", "evidencia2.docx", segundo,
                 "idindicador", code, "remplazo", "true", "resultado", "36", "comentario", "Reemplazo", "variacion", "3");
             Assert.Equal(1, (int)respuesta["IdError"]);
             Assert.Equal(segundo, Documento(client, "PlanMunicipal/getDocument?name=" + Uri.EscapeDataString(code)));
+            Assert.Equal(Docx, client.Get("PlanMunicipal/getDocument?name=" + Uri.EscapeDataString(code)).Content.Headers.ContentType.MediaType);
 
             // a refused type
             respuesta = Sube(client, "PlanMunicipal/UploadFile", "evidencia.txt", Bytes("texto"),
@@ -212,6 +228,7 @@ namespace Indicadores.Tests
             var abrir = client.Get("Archivos/getDocument?name=" + Uri.EscapeDataString(ids));
             Assert.Equal(HttpStatusCode.OK, abrir.StatusCode);
             Assert.Contains("informe.docx", abrir.Content.Headers.ContentDisposition.ToString());
+            Assert.Equal(Docx, abrir.Content.Headers.ContentType.MediaType); // sent as application/octet-stream
             Assert.Equal(contenido, abrir.Content.ReadAsByteArrayAsync().Result);
         }
 

@@ -122,6 +122,10 @@ namespace Indicadores.Tests
             Assert.Equal(HttpStatusCode.OK, view.StatusCode);
             Assert.Contains("Descripcion editada", view.Text());
             Assert.Contains("<fieldset disabled", view.Text());
+            var ficha = client.Post("Ficha/GetFicha", "idficha", idficha).Json();
+            Assert.Equal(name + " editada", (string)ficha["nombindi"]);
+            Assert.Equal(3, (int)ficha["idcategoria"]);
+            Assert.Equal(2, (int)ficha["idDireccion"]);
         }
 
         [Fact]
