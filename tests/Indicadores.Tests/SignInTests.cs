@@ -62,6 +62,17 @@ namespace Indicadores.Tests
             var denied = client.Get("Categoria/Inicio");
             Assert.Equal(HttpStatusCode.Found, denied.StatusCode);
             Assert.EndsWith("/Home/Index", denied.Headers.Location.ToString());
+            // a permiso whose recurso is inactive grants nothing
+            App.Scalar("UPDATE recurso SET activo = false WHERE url = '/Ficha/ListaPlantillas'");
+            try
+            {
+                Assert.EndsWith("/Home/Index", client.Get("Ficha/ListaPlantillas").Headers.Location?.ToString());
+            }
+            finally
+            {
+                App.Scalar("UPDATE recurso SET activo = true WHERE url = '/Ficha/ListaPlantillas'");
+            }
+            Assert.Equal(HttpStatusCode.OK, client.Get("Ficha/ListaPlantillas").StatusCode);
         }
 
         static HttpResponseMessage Token(string user, string password)

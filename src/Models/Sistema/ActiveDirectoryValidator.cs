@@ -123,12 +123,19 @@ namespace Indicadores.Models.Sistema
                             list.Add(ad);
                         }
                     }
+                    results.Dispose();
                 }               
                 return list;
             }
             catch (Exception ex)
             {
                 return list;
+            }
+            finally
+            {
+                // Like IsAuthenticated, closes the searcher's and the entry's connections now.
+                Close(search);
+                Close(entry);
             }
         }
 

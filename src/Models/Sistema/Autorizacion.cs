@@ -45,9 +45,8 @@ namespace Indicadores.Models.Sistema
                         recurso.controller = permiso.Recurso.controller;
                         recursos.Add(recurso);
                     }
-                    // Matching is exact and case-sensitive, and Recurso.activo is copied but never
-                    // checked, so inactive resources still grant access.
-                    if (!recursos.Any(r => r.controller == currentController && r.action == currentAction))
+                    // Matching is exact and case-sensitive; only active resources grant access.
+                    if (!recursos.Any(r => r.activo && r.controller == currentController && r.action == currentAction))
                     {
                         // Denied requests go back home rather than getting a 403.
                         filterContext.Result = new RedirectResult("~/Home/Index");
