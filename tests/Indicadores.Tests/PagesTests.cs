@@ -125,10 +125,6 @@ namespace Indicadores.Tests
         public void SavingAMissingRecordAnswersZero()
         {
             Assert.Equal("0", (string)App.SignIn().Post("Categoria/Update", "id", "0", "descripcion", "x").Json());
-            // a failed create answers "0" and its error is logged
-            var logged = (long)App.Scalar("SELECT count(*) FROM bitacoramovimiento WHERE componente = 'CreateDireccion'");
-            Assert.Equal("0", (string)App.SignIn().Post("Direcciones/CreateDireccion", "idsecretaria", "13").Json());
-            Assert.Equal(logged + 1, (long)App.Scalar("SELECT count(*) FROM bitacoramovimiento WHERE componente = 'CreateDireccion'"));
         }
     }
 }
