@@ -808,10 +808,10 @@ namespace Indicadores.Controllers
                 {
                     NuevoRegistro.idobjetiv = 0;
                 }
-                NuevoRegistro.progmpresup = f.CatProgPres.descripcion;
+                NuevoRegistro.progmpresup = f.CatProgPres?.descripcion;
                 NuevoRegistro.nombindi = f.nombindi;
                 NuevoRegistro.descindicador = f.descindicador;
-                NuevoRegistro.idnivelobj = f.idnivelobj.Value;
+                NuevoRegistro.idnivelobj = f.idnivelobj ?? 0;
                 if (f.idnivelobj != null)
                 {
                     NuevoRegistro.idnivelobj = f.idnivelobj.Value;
@@ -869,7 +869,7 @@ namespace Indicadores.Controllers
                 NuevoRegistro.rojo = f.rojo;
                  NuevoRegistro.mediosverificacion = f.mediosverificacion;
                 NuevoRegistro.activo = true;
-                NuevoRegistro.idmetcal = f.idmetcal.Value;
+                NuevoRegistro.idmetcal = f.idmetcal ?? 0;
                 NuevoRegistro.variable1 = f.variable1;
                 NuevoRegistro.variable2 = f.variable2;
                 NuevoRegistro.usuario = User.Identity.GetIdLogin();

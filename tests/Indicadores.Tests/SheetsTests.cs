@@ -294,6 +294,9 @@ namespace Indicadores.Tests
             Assert.Equal(HttpStatusCode.OK, prefill.StatusCode);
             Assert.Equal(13, (int)prefill.Json()["idsecretaria"]);
             Assert.Equal(1, (int)prefill.Json()["idnivelobjetivo"]);
+            // the fin sheet the tree made has no calculation method: GetFicha still reads it whole
+            var finSheet = client.Post("Ficha/GetFicha", "idficha", App.Scalar("SELECT idficha FROM tb_ficha WHERE nombindi = @p0", fin).ToString()).Json();
+            Assert.True((bool)finSheet["activo"]);
 
             var name = Unique("Actividad con ficha");
             var sheet = SheetForm(name);
