@@ -277,7 +277,7 @@ namespace Indicadores.Controllers
             {
 
             }
-            return null;
+            return HttpNotFound();
         }
 
         public string getkey()

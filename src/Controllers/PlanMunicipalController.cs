@@ -670,7 +670,7 @@ namespace Indicadores.Controllers
             {
             }
 
-            return null;
+            return HttpNotFound();
         }
 
         private byte[] _descomprimirArchivo(byte[] data)

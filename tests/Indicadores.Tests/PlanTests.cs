@@ -258,7 +258,7 @@ namespace Indicadores.Tests
             var respuesta = Sube(client, "Archivos/UploadFile", "programa.exe", Bytes("MZ"), "idindicador", ids, "remplazo", "false");
             Assert.Equal(0, (int)respuesta["IdError"]);
             Assert.Equal("Archivo no compatible!.", (string)respuesta["Desc"]);
-            Assert.Empty(Documento(client, "Archivos/getDocument?name=" + Uri.EscapeDataString(ids)));
+            Assert.Equal(HttpStatusCode.NotFound, client.Get("Archivos/getDocument?name=" + Uri.EscapeDataString(ids)).StatusCode);
         }
 
         [Fact]
