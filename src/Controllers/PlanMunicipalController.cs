@@ -40,6 +40,7 @@ namespace Indicadores.Controllers
                 var search = Request.Form.GetValues("search[value]")[0];
                 var draw = Request.Form.GetValues("draw")[0];
                 var order = Request.Form.GetValues("order[0][column]")[0];
+                var orderDir = Request.Form.GetValues("order[0][dir]")[0];
                 int startRec = Convert.ToInt32(Request.Form.GetValues("start")[0]);
                 int pageSize = Convert.ToInt32(Request.Form.GetValues("length")[0]);
                 var query = db.Tb_Indicador.Include(x=>x.CatSecretarias).Include(x => x.CatEje).Include(x => x.CatSentidoInd).Where(x => x.activo == true).ToList();
@@ -60,7 +61,7 @@ namespace Indicadores.Controllers
                 }
 
                 // sort
-                query = this.SortTableData(order, query);
+                query = this.SortTableData(order, orderDir, query);
                 // total number of rows count ; 
                 var displyResult = query.Count;
 
@@ -180,20 +181,20 @@ namespace Indicadores.Controllers
             return Convert.ToBase64String(array);
         }
 
-        private List<Tb_Indicador> SortTableData(string order, List<Tb_Indicador> data)
+        private List<Tb_Indicador> SortTableData(string order, string orderDir, List<Tb_Indicador> data)
         {
             List<Tb_Indicador> sorted = new List<Tb_Indicador>();
             try
             {
                 if (order == "0")
                 {
-                    sorted = order.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
+                    sorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
                         data.OrderByDescending(p => p.idindicador).ToList() :
                         data.OrderBy(p => p.idindicador).ToList();
                 }
                 else
                 {
-                    sorted = order.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
+                    sorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
                         data.OrderByDescending(p => p.idindicador).ToList() :
                         data.OrderBy(p => p.idindicador).ToList();
                 }
