@@ -1206,6 +1206,8 @@ namespace Indicadores.Controllers
             {
                 doc.Close();
                 writer.Close();
+                // The half-written temporary file is not left behind.
+                System.IO.File.Delete(pdfpath);
             }
             return View();
         }
@@ -1811,6 +1813,8 @@ namespace Indicadores.Controllers
             {
                 doc.Close();
                 writer.Close();
+                // The half-written temporary file is not left behind.
+                System.IO.File.Delete(pdfpath);
             }
             return View();
         }
