@@ -739,11 +739,7 @@ namespace Indicadores.Controllers
                         array = memoryStream.ToArray();
                     }
                 }
-                array = iv.Concat(array).ToArray();
-                using (HMACSHA256 hmac = new HMACSHA256(SHA256.Create().ComputeHash(aes.Key)))
-                {
-                    array = array.Concat(hmac.ComputeHash(array)).ToArray();
-                }
+                array = IdToken.Sign(aes.Key, iv.Concat(array).ToArray());
             }
 
             return Convert.ToBase64String(array);
@@ -765,14 +761,7 @@ namespace Indicadores.Controllers
                 aes.Key = Encoding.UTF8.GetBytes(key);
                 // The token is IV, ciphertext and an HMAC of both: a changed or forged token is refused
                 // before anything is decrypted.
-                using (HMACSHA256 hmac = new HMACSHA256(SHA256.Create().ComputeHash(aes.Key)))
-                {
-                    if (buffer.Length < 48) throw new CryptographicException("Token no válido");
-                    byte[] mac = hmac.ComputeHash(buffer, 0, buffer.Length - 32);
-                    int diff = 0;
-                    for (int i = 0; i < 32; i++) diff |= mac[i] ^ buffer[buffer.Length - 32 + i];
-                    if (diff != 0) throw new CryptographicException("Token no válido");
-                }
+                IdToken.Check(aes.Key, buffer);
                 Array.Copy(buffer, iv, 16);
                 aes.IV = iv;
                 ICryptoTransform decryptor = aes.CreateDecryptor(aes.Key, aes.IV);
