@@ -107,7 +107,7 @@ namespace Indicadores.Controllers
                 chart.Add(new GetChart { Name = "No se Programa", Value = nose, Color = "Gris" });
 
                 // The result is serialized here, so Ok returns the JSON as a quoted string.
-                json = JsonConvert.SerializeObject(new l<List<GetChart>>(chart));
+                json = JsonConvert.SerializeObject(new DataEnvelope<List<GetChart>>(chart));
 
 
                 return Ok(json);

@@ -3,11 +3,11 @@ namespace Indicadores.Utils
     /// <summary>
     /// Wraps an API answer as { data = ... }, the shape the sibling endpoints answer.
     /// </summary>
-    public class l<T>
+    public class DataEnvelope<T>
     {
         public T data { get; set; }
 
-        public l(T data)
+        public DataEnvelope(T data)
         {
             this.data = data;
         }
