@@ -2,14 +2,13 @@ using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http.Controllers;
-using err = System.Web.Http.AuthorizeAttribute;
 
 namespace Indicadores.Models.Api
 {
     /// <summary>
     /// Shares the Web API attribute's name so this namespace's [Authorize] resolves to it.
     /// </summary>
-    public class AuthorizeAttribute : err
+    public class AuthorizeAttribute : System.Web.Http.AuthorizeAttribute
     {
         /// <summary>
         /// Tells apart users who are not signed in from signed-in users who lack permission.
