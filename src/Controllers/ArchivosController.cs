@@ -73,9 +73,7 @@ namespace Indicadores.Controllers
             Error opt = new Error();
             try
             {
-                bool rutaB = true;
                     string name = "";
-                string rut = "";
                 idindicador = idindicador.Replace(' ', '+');
                 string decryptedString = DecryptString(getkey(), idindicador);
                 int ids = int.Parse(decryptedString);
@@ -279,8 +277,7 @@ namespace Indicadores.Controllers
 
         public string getkey()
         {
-            var listParametros = db.Parametros.Find(2);
-            return listParametros.descripcion;
+            return db.Parametros.Find(2).descripcion;
         }
 
 
@@ -301,9 +298,9 @@ namespace Indicadores.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream(buffer, 16, buffer.Length - 48))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
                             return streamReader.ReadToEnd();
                         }

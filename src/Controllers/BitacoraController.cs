@@ -105,9 +105,9 @@ namespace Indicadores.Controllers
 
                 using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((System.IO.Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)cryptoStream))
+                        using (System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(cryptoStream))
                         {
                             streamWriter.Write(plainText);
                         }
@@ -157,7 +157,6 @@ namespace Indicadores.Controllers
         {
             try
             {
-                string operacion = "<div class='col-md-6'>";
                 string final = "";
                 idbitacora = idbitacora.Replace(' ', '+');
                 string decryptedId = DecryptString(getkey(), idbitacora);
@@ -314,9 +313,9 @@ namespace Indicadores.Controllers
 
                 using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(buffer, 16, buffer.Length - 48))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((System.IO.Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (System.IO.StreamReader streamReader = new System.IO.StreamReader((System.IO.Stream)cryptoStream))
+                        using (System.IO.StreamReader streamReader = new System.IO.StreamReader(cryptoStream))
                         {
                             return streamReader.ReadToEnd();
                         }

@@ -704,8 +704,7 @@ namespace Indicadores.Controllers
 
         public string getkey()
         {
-            Parametros par = db.Parametros.Find(2);
-            return par.descripcion;
+            return db.Parametros.Find(2).descripcion;
         }
         public static string DecryptString(string key, string cipherText)
         {
@@ -724,9 +723,9 @@ namespace Indicadores.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream(buffer, 16, buffer.Length - 48))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
 							return streamReader.ReadToEnd();
 						}
@@ -749,9 +748,9 @@ namespace Indicadores.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
                             streamWriter.Write(plainText);
                         }
@@ -832,7 +831,7 @@ namespace Indicadores.Controllers
                     {
                         if (this.User.Identity.GetIdGrupo() >= 3)
                         {
-                            int secretaria = int.Parse(User.Identity.GetIdSecretaria().ToString());
+                            int secretaria = User.Identity.GetIdSecretaria();
                             data = data.Where(x => x.idsecretaria == secretaria).ToList();
                         }
                     }

@@ -120,13 +120,11 @@ namespace Indicadores.Controllers
                 {
                     calendario = calendario.Where(x => x.idusuario == User.Identity.GetIdLogin()).ToList();
                 }
-                int i = 0;
                 int idpp = 0;
 
                 if (!String.IsNullOrEmpty(idsecretaria))
                 {
-                    bool isNumeric = IsNumeric(idsecretaria);
-                    if (isNumeric == true && idsecretaria != "0")
+                    if (IsNumeric(idsecretaria) && idsecretaria != "0")
                     {
                         idpp = Int32.Parse(idsecretaria);
                         calendario = calendario.Where(x => x.idsecretaria == idpp).ToList();
@@ -143,8 +141,6 @@ namespace Indicadores.Controllers
                 int amarillo = 0;
                 int verde = 0;
                 int noprog = 0;
-                decimal mtotal = 0;
-                string mensual = "";
                 foreach (var item in calendario)
                 {
                     var avance = (item.DetalleCalendario.Where(x => x.avancemesrep != null)).LastOrDefault()?.avancemesrep;
@@ -206,12 +202,10 @@ namespace Indicadores.Controllers
                 {
                     calendario = calendario.Where(x => x.idusuario == User.Identity.GetIdLogin()).ToList();
                 }
-                int i = 0;
                 int idpp = 0;
                 if (!String.IsNullOrEmpty(idsecretaria))
                 {
-                    bool isNumeric = IsNumeric(idsecretaria);
-                    if (isNumeric == true && idsecretaria != "0")
+                    if (IsNumeric(idsecretaria) && idsecretaria != "0")
                     {
                         idpp = Int32.Parse(idsecretaria);
                         calendario = calendario.Where(x => x.idsecretaria == idpp).ToList();
@@ -469,9 +463,9 @@ namespace Indicadores.Controllers
                 ICryptoTransform encryptor = aes.CreateEncryptor(aes.Key, aes.IV);
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
                             streamWriter.Write(plainText);
                         }
@@ -565,9 +559,9 @@ namespace Indicadores.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream(buffer, 16, buffer.Length - 48))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
                             return streamReader.ReadToEnd();
                         }
@@ -1182,7 +1176,7 @@ namespace Indicadores.Controllers
                 doc.Close();
 
                 writer.Close();
-                System.IO.FileInfo file = new System.IO.FileInfo(pdfpath.ToString());
+                System.IO.FileInfo file = new System.IO.FileInfo(pdfpath);
                 string headerContentDisposition = string.Format("attachment; filename={0}", "ficha.pdf");
                 Response.Clear();
                 Response.AddHeader("content-disposition", headerContentDisposition);
@@ -1322,7 +1316,6 @@ namespace Indicadores.Controllers
                 celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
-                var direccion = "";
                 celda = new PdfPCell(new Phrase(secretaria, font));
                 celda.Colspan = 3;
                 celda.PaddingLeft = 10f;
@@ -1789,7 +1782,7 @@ namespace Indicadores.Controllers
                 doc.Close();
 
                 writer.Close();
-                System.IO.FileInfo file = new System.IO.FileInfo(pdfpath.ToString());
+                System.IO.FileInfo file = new System.IO.FileInfo(pdfpath);
                 string headerContentDisposition = string.Format("attachment; filename={0}", "ficha.pdf");
                 Response.Clear();
                 Response.AddHeader("content-disposition", headerContentDisposition);
