@@ -632,7 +632,7 @@ namespace Indicadores.Controllers
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -642,7 +642,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -657,7 +657,7 @@ namespace Indicadores.Controllers
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Secretaría", fontTitle));
@@ -665,7 +665,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -681,7 +681,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Unidad Responsable", fontTitle));
@@ -689,7 +689,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -704,7 +704,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Eje estratégico", fontTitle));
@@ -712,7 +712,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -727,7 +727,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Objetivo estratégico", fontTitle));
@@ -737,7 +737,7 @@ namespace Indicadores.Controllers
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 celda.PaddingLeft = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 tabla.AddCell(celda);
                 var obj_estrat = "";
@@ -751,7 +751,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Programa presupuestario", fontTitle));
@@ -759,7 +759,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -774,7 +774,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Nombre del Indicador", fontTitle));
@@ -782,7 +782,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -792,7 +792,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Definición del indicador", fontTitle));
@@ -800,7 +800,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -810,7 +810,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Nivel de Objetivo", fontTitle));
@@ -818,7 +818,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -833,7 +833,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Objetivo / Resumen narrativo", fontTitle));
@@ -841,7 +841,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -851,7 +851,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Tipo de cálculo", fontTitle));
@@ -859,7 +859,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -874,7 +874,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 PdfPTable tablainterna = new PdfPTable(2);
@@ -889,7 +889,7 @@ namespace Indicadores.Controllers
                 celdainterna.PaddingRight = 5f;
                 celdainterna.PaddingBottom = 10f;
                 celdainterna.BorderWidthRight = 1;
-                celdainterna.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celdainterna.HorizontalAlignment = Element.ALIGN_LEFT;
                 celdainterna.VerticalAlignment = Element.ALIGN_LEFT;
                 tablainterna.AddCell(celdainterna);
                 celdainterna = new PdfPCell(new Phrase(ficha.LastOrDefault().variable2, fonttablita));
@@ -899,7 +899,7 @@ namespace Indicadores.Controllers
                 celdainterna.PaddingLeft = 5f;
                 celdainterna.PaddingRight = 5f;
                 celdainterna.PaddingBottom = 10f;
-                celdainterna.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celdainterna.HorizontalAlignment = Element.ALIGN_LEFT;
                 celdainterna.VerticalAlignment = Element.ALIGN_LEFT;
                 tablainterna.AddCell(celdainterna);
 
@@ -908,14 +908,14 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
                 celda = new PdfPCell(tablainterna);
                 celda.Colspan = 3;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Tipo de indicador", fontTitle));
@@ -923,7 +923,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -938,7 +938,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Dimensión del indicador", fontTitle));
@@ -948,7 +948,7 @@ namespace Indicadores.Controllers
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 celda.PaddingLeft = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 tabla.AddCell(celda);
                 var dimensionindicador = "";
@@ -962,7 +962,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Frecuencia de medición", fontTitle));
@@ -970,7 +970,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -985,7 +985,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 decimal meta = decimal.Parse(ficha.LastOrDefault().metavalor);
@@ -1000,7 +1000,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215); ;
                 tabla.AddCell(celda);
@@ -1009,7 +1009,7 @@ namespace Indicadores.Controllers
                 celda.Colspan = 1;
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BorderWidth = 1;
                 celda.BackgroundColor = BaseColor.White; ;
@@ -1022,7 +1022,7 @@ namespace Indicadores.Controllers
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 tabla.AddCell(celda);
 
@@ -1031,7 +1031,7 @@ namespace Indicadores.Controllers
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
                 celda.BackgroundColor = BaseColor.White; ;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BorderWidth = 1;
                 tabla.AddCell(celda);
@@ -1041,30 +1041,30 @@ namespace Indicadores.Controllers
                 PdfPCell celda2 = new PdfPCell(new Phrase("Línea base", fontTitle));
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.Colspan = 2;
                 celda2.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla2.AddCell(celda2);
                 celda2 = new PdfPCell(new Phrase("Valor", fontTitle));
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
                 celda2.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla2.AddCell(celda2);
                 celda2 = new PdfPCell(new Phrase("Año", fontTitle));
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
                 celda2.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla2.AddCell(celda2);
                 celda2 = new PdfPCell(new Phrase(ficha.LastOrDefault().valorcant, font));
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
                 tabla2.AddCell(celda2);
                 var anio = ficha.LastOrDefault().anio;
                 celda2 = new PdfPCell(new Phrase((anio).ToString(), font));
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
                 tabla2.AddCell(celda2);
@@ -1072,7 +1072,7 @@ namespace Indicadores.Controllers
                 #region TABLITA 3 //SENTIDO
                 PdfPTable tabla3 = new PdfPTable(1);
                 PdfPCell celda3 = new PdfPCell(new Phrase("Sentido del indicador", fontTitle));
-                celda3.HorizontalAlignment = 1;
+                celda3.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda3.Colspan = 2;
                 celda3.PaddingTop = 10f;
                 celda3.PaddingBottom = 10f;
@@ -1086,13 +1086,13 @@ namespace Indicadores.Controllers
                 celda3 = new PdfPCell(new Phrase(sentido, font));
                 celda3.PaddingTop = 10f;
                 celda3.PaddingBottom = 10f;
-                celda3.HorizontalAlignment = 1;
+                celda3.HorizontalAlignment = Element.ALIGN_CENTER;
                 tabla3.AddCell(celda3);
                 #endregion
                 #region TABLITA 4 //SEMAFORIZACION
                 PdfPTable tabla4 = new PdfPTable(3);
                 PdfPCell celda4 = new PdfPCell(new Phrase("Semaforización", fontTitle));
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.Colspan = 3;
                 celda4.PaddingTop = 10f;
                 celda4.PaddingBottom = 10f;
@@ -1100,34 +1100,34 @@ namespace Indicadores.Controllers
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase("Óptimo", font));
                 celda4.BackgroundColor = new BaseColor(119, 221, 119);
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingTop = 10f;
                 celda4.PaddingBottom = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase("En progreso", font));
                 celda4.BackgroundColor = new BaseColor(253, 253, 150);
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingTop = 10f;
                 celda4.PaddingBottom = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase("En riesgo", font));
                 celda4.BackgroundColor = new BaseColor(255, 105, 97);
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingTop = 10f;
                 celda4.PaddingBottom = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase(ficha.LastOrDefault().verde, fonttablita2));
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingBottom = 10f;
                 celda4.PaddingTop = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase(ficha.LastOrDefault().amarillo, fonttablita2));
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingBottom = 10f;
                 celda4.PaddingTop = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase(ficha.LastOrDefault().rojo, fonttablita2));
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingBottom = 10f;
                 celda4.PaddingTop = 10f;
                 tabla4.AddCell(celda4);
@@ -1160,7 +1160,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1170,7 +1170,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
                 doc.Add(tabla);
                 doc.Close();
@@ -1260,7 +1260,7 @@ namespace Indicadores.Controllers
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1270,7 +1270,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1281,7 +1281,7 @@ namespace Indicadores.Controllers
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Secretaría", fontTitle));
@@ -1289,7 +1289,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1305,7 +1305,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Unidad Responsable", fontTitle));
@@ -1313,7 +1313,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 celda = new PdfPCell(new Phrase(secretaria, font));
@@ -1322,13 +1322,13 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 celda = new PdfPCell(new Phrase("Eje estratégico", fontTitle));
                 celda.Colspan = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1343,7 +1343,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Objetivo estratégico", fontTitle));
@@ -1353,7 +1353,7 @@ namespace Indicadores.Controllers
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 celda.PaddingLeft = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 tabla.AddCell(celda);
                 var obj_estrat = "";
@@ -1363,7 +1363,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Programa presupuestario", fontTitle));
@@ -1371,7 +1371,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 var prog_pres = "N/A";
@@ -1381,7 +1381,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
 
                 celda = new PdfPCell((paragraph));
                 celda.Colspan = 4;
@@ -1394,7 +1394,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1404,7 +1404,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Definición del indicador", fontTitle));
@@ -1412,7 +1412,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1422,7 +1422,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Nivel de Objetivo", fontTitle));
@@ -1430,7 +1430,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1441,7 +1441,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Objetivo / Resumen narrativo", fontTitle));
@@ -1449,7 +1449,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1459,7 +1459,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell((paragraph));
@@ -1473,7 +1473,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1484,7 +1484,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 PdfPTable tablainterna = new PdfPTable(2);
@@ -1498,7 +1498,7 @@ namespace Indicadores.Controllers
                 celdainterna.PaddingRight = 5f;
                 celdainterna.PaddingBottom = 10f;
                 celdainterna.BorderWidthRight = 1;
-                celdainterna.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celdainterna.HorizontalAlignment = Element.ALIGN_LEFT;
                 celdainterna.VerticalAlignment = Element.ALIGN_LEFT;
                 tablainterna.AddCell(celdainterna);
                 celdainterna = new PdfPCell(new Phrase(ficha.LastOrDefault().nombreindicador, fonttablita));
@@ -1508,7 +1508,7 @@ namespace Indicadores.Controllers
                 celdainterna.PaddingLeft = 5f;
                 celdainterna.PaddingRight = 5f;
                 celdainterna.PaddingBottom = 10f;
-                celdainterna.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celdainterna.HorizontalAlignment = Element.ALIGN_LEFT;
                 celdainterna.VerticalAlignment = Element.ALIGN_LEFT;
                 tablainterna.AddCell(celdainterna);
 
@@ -1517,14 +1517,14 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
                 celda = new PdfPCell(tablainterna);
                 celda.Colspan = 3;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell((paragraph));
@@ -1538,7 +1538,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1549,7 +1549,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Dimensión del indicador", fontTitle));
@@ -1559,7 +1559,7 @@ namespace Indicadores.Controllers
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 celda.PaddingLeft = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 tabla.AddCell(celda);
                 var dimensionindicador = "";
@@ -1569,7 +1569,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell(new Phrase("Frecuencia de medición", fontTitle));
@@ -1577,7 +1577,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1592,7 +1592,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
 
                 celda = new PdfPCell((paragraph));
@@ -1607,7 +1607,7 @@ namespace Indicadores.Controllers
                 celda.BorderWidth = 1;
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215); ;
                 tabla.AddCell(celda);
@@ -1616,7 +1616,7 @@ namespace Indicadores.Controllers
                 celda.Colspan = 1;
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BorderWidth = 1;
                 celda.BackgroundColor = BaseColor.White; ;
@@ -1629,7 +1629,7 @@ namespace Indicadores.Controllers
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 tabla.AddCell(celda);
 
@@ -1638,7 +1638,7 @@ namespace Indicadores.Controllers
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
                 celda.BackgroundColor = BaseColor.White; ;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BorderWidth = 1;
                 tabla.AddCell(celda);
@@ -1648,29 +1648,29 @@ namespace Indicadores.Controllers
                 PdfPCell celda2 = new PdfPCell(new Phrase("Línea base", fontTitle));
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.Colspan = 2;
                 celda2.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla2.AddCell(celda2);
                 celda2 = new PdfPCell(new Phrase("Valor", fontTitle));
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
                 celda2.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla2.AddCell(celda2);
                 celda2 = new PdfPCell(new Phrase("Año", fontTitle));
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
                 celda2.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla2.AddCell(celda2);
                 celda2 = new PdfPCell(new Phrase(ficha.LastOrDefault().lineabase.ToString(), font));
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
                 tabla2.AddCell(celda2);
                 celda2 = new PdfPCell(new Phrase(ficha.LastOrDefault().aniobase.ToString(), font));
-                celda2.HorizontalAlignment = 1;
+                celda2.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda2.PaddingTop = 10f;
                 celda2.PaddingBottom = 10f;
                 tabla2.AddCell(celda2);
@@ -1678,7 +1678,7 @@ namespace Indicadores.Controllers
                 #region TABLITA 3 //SENTIDO
                 PdfPTable tabla3 = new PdfPTable(1);
                 PdfPCell celda3 = new PdfPCell(new Phrase("Sentido del indicador", fontTitle));
-                celda3.HorizontalAlignment = 1;
+                celda3.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda3.Colspan = 2;
                 celda3.PaddingTop = 10f;
                 celda3.PaddingBottom = 10f;
@@ -1692,13 +1692,13 @@ namespace Indicadores.Controllers
                 celda3 = new PdfPCell(new Phrase(sentido, font));
                 celda3.PaddingTop = 10f;
                 celda3.PaddingBottom = 10f;
-                celda3.HorizontalAlignment = 1;
+                celda3.HorizontalAlignment = Element.ALIGN_CENTER;
                 tabla3.AddCell(celda3);
                 #endregion
                 #region TABLITA 4 //SEMAFORIZACION
                 PdfPTable tabla4 = new PdfPTable(3);
                 PdfPCell celda4 = new PdfPCell(new Phrase("Semaforización", fontTitle));
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.Colspan = 3;
                 celda4.PaddingTop = 10f;
                 celda4.PaddingBottom = 10f;
@@ -1706,34 +1706,34 @@ namespace Indicadores.Controllers
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase("Óptimo", font));
                 celda4.BackgroundColor = new BaseColor(119, 221, 119);
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingTop = 10f;
                 celda4.PaddingBottom = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase("En progreso", font));
                 celda4.BackgroundColor = new BaseColor(253, 253, 150);
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingTop = 10f;
                 celda4.PaddingBottom = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase("En riesgo", font));
                 celda4.BackgroundColor = new BaseColor(255, 105, 97);
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingTop = 10f;
                 celda4.PaddingBottom = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase(">=80%", fonttablita2));
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingBottom = 10f;
                 celda4.PaddingTop = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase(">50% & <80%", fonttablita2));
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingBottom = 10f;
                 celda4.PaddingTop = 10f;
                 tabla4.AddCell(celda4);
                 celda4 = new PdfPCell(new Phrase("<=50%", fonttablita2));
-                celda4.HorizontalAlignment = 1;
+                celda4.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda4.PaddingBottom = 10f;
                 celda4.PaddingTop = 10f;
                 tabla4.AddCell(celda4);
@@ -1766,7 +1766,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 1; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_CENTER;
                 celda.VerticalAlignment = Element.ALIGN_CENTER;
                 celda.BackgroundColor = new BaseColor(228, 220, 215);
                 tabla.AddCell(celda);
@@ -1776,7 +1776,7 @@ namespace Indicadores.Controllers
                 celda.PaddingTop = 10f;
                 celda.PaddingBottom = 10f;
                 celda.BorderWidth = 1;
-                celda.HorizontalAlignment = 0; //0=Left, 1=Centre, 2=Right
+                celda.HorizontalAlignment = Element.ALIGN_LEFT;
                 tabla.AddCell(celda);
                 doc.Add(tabla);
                 doc.Close();
