@@ -32,7 +32,7 @@ namespace Indicadores.Controllers
         public ActionResult UploadFile()
         {
             
-            ViewBag.decryptedString = EncryptString(getkey(),"22");
+            ViewBag.encryptedString = EncryptString(getkey(),"22");
             return View();
         }
 
@@ -213,7 +213,7 @@ namespace Indicadores.Controllers
             {
                 List<SourceFile> list = new List<SourceFile>(); // lista de fuentes
 
-                byte[] arhiuvo = null;
+                byte[] zip = null;
 
 
                 using (MemoryStream memoryStream = new MemoryStream())
@@ -236,7 +236,7 @@ namespace Indicadores.Controllers
                         }
                     }
 
-                    arhiuvo = (memoryStream.ToArray());
+                    zip = (memoryStream.ToArray());
                 }
 
                 //Obtener

@@ -28,11 +28,11 @@ namespace Indicadores.Controllers
             JsonResult jr = new JsonResult();
             try
             {
-                string sp = Request.Form.GetValues("search[value]")[0];
+                string search = Request.Form.GetValues("search[value]")[0];
                 string draw = Request.Form.GetValues("draw")[0];
 
                 string order = Request.Form.GetValues("order[0][column]")[0];
-                string index_orden = Request.Form.GetValues("order[0][dir]")[0];
+                string orderDir = Request.Form.GetValues("order[0][dir]")[0];
                 int startRec = Convert.ToInt32(Request.Form.GetValues("start")[0]);
                 int pageSize = Convert.ToInt32(Request.Form.GetValues("length")[0]);
 
@@ -45,15 +45,15 @@ namespace Indicadores.Controllers
 
                 int count = filterdata.Count;
 
-                if (!string.IsNullOrEmpty(sp) && !string.IsNullOrWhiteSpace(sp))
+                if (!string.IsNullOrEmpty(search) && !string.IsNullOrWhiteSpace(search))
                 {
                     filterdata = filterdata
                      .Where(p =>
-                     p.Acceso.usuario.ToString().ToLower().Contains(sp.ToLower()) ||
-                     p.componente.ToString().ToLower().Contains(sp.ToLower())).OrderBy(s => s.id).ToList();
+                     p.Acceso.usuario.ToString().ToLower().Contains(search.ToLower()) ||
+                     p.componente.ToString().ToLower().Contains(search.ToLower())).OrderBy(s => s.id).ToList();
                 }
 
-                filterdata = SortTableData(order, index_orden, filterdata);
+                filterdata = SortTableData(order, orderDir, filterdata);
 
                 int recFilter = filterdata.Count;
 
@@ -216,11 +216,11 @@ namespace Indicadores.Controllers
                     else if (bitacoras.LastOrDefault().tipo == 2)
                     {
                         var htmls = db.Tb_Htmls.Find(2);
-                        int idCal = 0;
+                        int idficha = 0;
                         foreach (var item in bitacoras)
                         {
                             Root arc = JsonConvert.DeserializeObject<Root>(item.sentencia);
-                            idCal = arc.Calendario.idficha;
+                            idficha = arc.Calendario.idficha;
                             final += "<div class='col-md-6'>";
                             final += htmls.cuerpo.Replace("@Id", arc.Calendario.idficha.ToString())
                                 .Replace("@Titulo", "Modificado")
@@ -252,7 +252,7 @@ namespace Indicadores.Controllers
 
                         if (bitacoras.LastOrDefault().componente == "Updateficha")
                         {
-                            var nuevo = db.Ficha.Include(x => x.CatObj_Estrat.CatEje).Where(x => x.idficha == idCal).First();
+                            var nuevo = db.Ficha.Include(x => x.CatObj_Estrat.CatEje).Where(x => x.idficha == idficha).First();
                             final += "<div class='col-md-6'>";
                             final += htmls.cuerpo.Replace("@Id", nuevo.idficha.ToString())
                                   .Replace("@Titulo", "Nuevo")

@@ -128,7 +128,7 @@ namespace Indicadores.Controllers
         [HttpPost]
         public JsonResult UpdateDetalleCalendario2(DetCalendario update)
         {
-            string sql = "";
+            string json = "";
             {
                 try
                 {
@@ -156,11 +156,11 @@ namespace Indicadores.Controllers
                     if (det.descmes == update.Btn)
                     {
                         //Se convierte el modelo a string para guardarlo
-                        sql = JsonConvert.SerializeObject(new { update });
+                        json = JsonConvert.SerializeObject(new { update });
 
                         bitacora.fecha = DateTime.Now;
                         bitacora.idacceso = User.Identity.GetIdLogin();//la tabla pide identidad
-                        bitacora.sentencia = sql;
+                        bitacora.sentencia = json;
                         bitacora.parametro = update.iddetcalen.ToString();
                         bitacora.componente = "UpdateDetalleCalendario2";
                         db.Bitacora.Add(bitacora);
@@ -171,12 +171,12 @@ namespace Indicadores.Controllers
                 {
                     update.error = ex.Message;
                     //Se convierte el modelo a string para guardarlo
-                    sql = JsonConvert.SerializeObject(new { update });
+                    json = JsonConvert.SerializeObject(new { update });
                     update.activo = false;
 
                     bitacora.fecha = DateTime.Now;
                     bitacora.idacceso = 1;
-                    bitacora.sentencia = sql;
+                    bitacora.sentencia = json;
                     bitacora.componente = "UpdateDetalleCalendario2";
                     db.Bitacora.Add(bitacora);
                     db.SaveChanges();
@@ -189,7 +189,7 @@ namespace Indicadores.Controllers
         [HttpPost]
         public JsonResult UpdateDetalleCalendario(DetCalendario update)
         {
-            string sql = "";
+            string json = "";
             {
                 try
                 {
@@ -209,11 +209,11 @@ namespace Indicadores.Controllers
                     db.SaveChanges();
 
                     //Se convierte el modelo a string para guardarlo
-                    sql = JsonConvert.SerializeObject(new { update });
+                    json = JsonConvert.SerializeObject(new { update });
 
                     bitacora.fecha = DateTime.Now;
                     bitacora.idacceso = User.Identity.GetIdLogin();//la tabla pide identidad
-                    bitacora.sentencia = sql;
+                    bitacora.sentencia = json;
                     bitacora.json = true;
                     bitacora.tipo = 1;
                     bitacora.parametro = update.iddetcalen.ToString();
@@ -227,11 +227,11 @@ namespace Indicadores.Controllers
                     update.error = ex.Message;
 
                     //Se convierte el modelo a string para guardarlo
-                    sql = JsonConvert.SerializeObject(new { update });
+                    json = JsonConvert.SerializeObject(new { update });
 
                     bitacora.fecha = DateTime.Now;
                     bitacora.idacceso = 1;
-                    bitacora.sentencia = sql; 
+                    bitacora.sentencia = json; 
                     bitacora.componente = "UpdateDetalleCalendario";
                     db.Bitacora.Add(bitacora);
                     db.SaveChanges();
@@ -409,19 +409,19 @@ namespace Indicadores.Controllers
                 Double v1r = 0;
                 string v1r_f = "";
                 string ava_f = "";
-                string p2p_f = "";
+                string v2p_f = "";
                 foreach (DetalleCalendario row in det)
                 {
 
                     if ((row.v2p == null))
-                    { p2p_f = "0"; p2p_f = "0"; }
+                    { v2p_f = "0"; }
                     else
                     {
-                        p2p_f = row.v2p;
+                        v2p_f = row.v2p;
                     }
 
-                    p2p_f = string.Format("{0:#,##0.##}", double.Parse(p2p_f));
-                    html += "<td>" + p2p_f + "</td>";
+                    v2p_f = string.Format("{0:#,##0.##}", double.Parse(v2p_f));
+                    html += "<td>" + v2p_f + "</td>";
 
                     if (row.avance == null)
                     {
@@ -511,8 +511,8 @@ namespace Indicadores.Controllers
                         }
                         if (iddireccion != "0" && iddireccion != "")
                         {
-                            int secretaria = int.Parse(String.IsNullOrEmpty(iddireccion) ? "0" : iddireccion);
-                            data = data.Where(x => x.iddireccion == secretaria).ToList();
+                            int direccion = int.Parse(String.IsNullOrEmpty(iddireccion) ? "0" : iddireccion);
+                            data = data.Where(x => x.iddireccion == direccion).ToList();
                         }
                     }
                     else
@@ -842,8 +842,8 @@ namespace Indicadores.Controllers
                     }
                     if (ppid != null && ppid != "" && ppid != "null" && ppid != "0")
                     {
-                        int pprejex = int.Parse(ppid);
-                        data = data.Where(x => x.Ficha.idpp == pprejex).ToList();
+                        int idpp = int.Parse(ppid);
+                        data = data.Where(x => x.Ficha.idpp == idpp).ToList();
 
                     }
                     var recordsTotal = data.Count();

@@ -49,7 +49,7 @@ namespace Indicadores.Controllers
                 var Riesgo = 0;
                 var Enproceso = 0;
                 var Aceptable = 0;
-                var nose = 0;
+                var noProgramado = 0;
 
                 foreach (Calendario item in data)
                 {
@@ -60,7 +60,7 @@ namespace Indicadores.Controllers
 
                     if (String.IsNullOrEmpty(avan))
                     {
-                        nose = nose + 1;
+                        noProgramado = noProgramado + 1;
                     }
                     else
                     {
@@ -104,7 +104,7 @@ namespace Indicadores.Controllers
                 chart.Add(new GetChart { Name = "Riesgo", Value = Riesgo ,Color= "Red" });
                 chart.Add(new GetChart { Name = "En Proceso", Value = Enproceso, Color = "Yellow" });
                 chart.Add(new GetChart { Name = "Aceptable", Value = Aceptable, Color = "Verde" });
-                chart.Add(new GetChart { Name = "No se Programa", Value = nose, Color = "Gris" });
+                chart.Add(new GetChart { Name = "No se Programa", Value = noProgramado, Color = "Gris" });
 
                 // The result is serialized here, so Ok returns the JSON as a quoted string.
                 json = JsonConvert.SerializeObject(new DataEnvelope<List<GetChart>>(chart));

@@ -45,48 +45,48 @@ namespace Indicadores.Controllers
                     record = record.Where(x => x.iddireccion == id).ToList();
                 }
 
-                double sm = 0;
-                int r=0,p=0,a=0,nsp=0;
-                foreach (var c in record)
+                double avance = 0;
+                int riesgo=0,enProceso=0,aceptable=0,noProgramado=0;
+                foreach (var calendario in record)
                 {
                     // Takes the last detail row that has a reported month value, in collection
                     // order; a goal with no such row, or with an empty value, counts as not
                     // scheduled.
-                    var mes = c.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
-                    if (string.IsNullOrEmpty(mes))
+                    var avanceMes = calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
+                    if (string.IsNullOrEmpty(avanceMes))
                     {
-                        nsp++;
+                        noProgramado++;
                     }
                     else
                     {
-                        mes = c.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
+                        avanceMes = calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
                         // double.Parse uses the server culture, so a value like "45.5" may read
                         // differently under a comma-decimal culture; unparseable text ends in the
                         // 400 response.
-                        sm = double.Parse(mes);
+                        avance = double.Parse(avanceMes);
                         // Bands: 0 to 50 is risk, above 50 and below 80 in progress, 80 and up
                         // acceptable. For example, 50 is risk, 50.5 in progress and 80 acceptable.
                         // Negative values fall in no band and are not counted at all.
-                        if (sm >= 0 && sm <= 50)
+                        if (avance >= 0 && avance <= 50)
                         {
-                            r++;
+                            riesgo++;
                         }
-                        else if (sm > 50 && sm < 80)
+                        else if (avance > 50 && avance < 80)
                         {
-                            p++;
-                        }else if (sm >= 80)
+                            enProceso++;
+                        }else if (avance >= 80)
                         {
-                            a++;
+                            aceptable++;
                         }
                     }
                 }
 
                 
                 List<Charts.GetChart> list = new List<Charts.GetChart>();
-                list.Add(new Charts.GetChart { Name = "Riesgo", Value = r, Color = "Red" });
-                list.Add(new Charts.GetChart { Name = "En Proceso", Value = p, Color = "Yellow" });
-                list.Add(new Charts.GetChart { Name = "Aceptable", Value = a, Color = "Verde" });
-                list.Add(new Charts.GetChart { Name = "No se Programa", Value = nsp, Color = "Gris" });
+                list.Add(new Charts.GetChart { Name = "Riesgo", Value = riesgo, Color = "Red" });
+                list.Add(new Charts.GetChart { Name = "En Proceso", Value = enProceso, Color = "Yellow" });
+                list.Add(new Charts.GetChart { Name = "Aceptable", Value = aceptable, Color = "Verde" });
+                list.Add(new Charts.GetChart { Name = "No se Programa", Value = noProgramado, Color = "Gris" });
                 // The JSON is serialized to a string before Ok, so clients receive a JSON string
                 // that wraps the object.
                 data = Newtonsoft.Json.JsonConvert.SerializeObject(new { data = list });

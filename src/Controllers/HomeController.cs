@@ -120,21 +120,21 @@ namespace Indicadores.Controllers
                 {
                     calendario = calendario.Where(x => x.idusuario == User.Identity.GetIdLogin()).ToList();
                 }
-                int idpp = 0;
+                int id = 0;
 
                 if (!String.IsNullOrEmpty(idsecretaria))
                 {
                     if (IsNumeric(idsecretaria) && idsecretaria != "0")
                     {
-                        idpp = Int32.Parse(idsecretaria);
-                        calendario = calendario.Where(x => x.idsecretaria == idpp).ToList();
+                        id = Int32.Parse(idsecretaria);
+                        calendario = calendario.Where(x => x.idsecretaria == id).ToList();
                     }
                     
                 }
                 if(!String.IsNullOrEmpty(iddireccion) && iddireccion != "0")
                 {
-                    idpp = Int32.Parse(iddireccion);
-                    calendario = calendario.Where(x => x.iddireccion == idpp).ToList();
+                    id = Int32.Parse(iddireccion);
+                    calendario = calendario.Where(x => x.iddireccion == id).ToList();
                 }
                 decimal aux = 0;
                 int rojo = 0;
@@ -294,7 +294,7 @@ namespace Indicadores.Controllers
 
             lista = lista.Distinct();
             int total_fc = 0; int total_fa = 0; int total_fp = 0; int total_fna = 0;
-            int colspan = 0;
+            int total = 0;
 
             List<Tablita> datos = new List<Tablita>();
             foreach (var item in lista)
@@ -332,7 +332,7 @@ namespace Indicadores.Controllers
                     }
                     
                 }
-                colspan += fp + fna + fa + fc; //fila total Horizontal
+                total += fp + fna + fa + fc; //fila total Horizontal
                 datos.Add(new Tablita
                 {
                     iddireccion = item.idpp.Value,
@@ -352,7 +352,7 @@ namespace Indicadores.Controllers
                 Progreso = total_fp,
                 Na = total_fna,
                 Direccion = "Total",
-                Total = colspan
+                Total = total
             });
             return Json(datos);
         }
@@ -384,7 +384,7 @@ namespace Indicadores.Controllers
 
             lista = lista.Distinct();
             int total_fc = 0; int total_fa = 0; int total_fp = 0; int total_fna = 0;
-            int colspan = 0;
+            int total = 0;
 
             List<Tablita> datos = new List<Tablita>();
             foreach (var item in lista)
@@ -427,7 +427,7 @@ namespace Indicadores.Controllers
                     }
 
                 }
-                colspan += fp + fna + fa + fc; //fila total Horizontal
+                total += fp + fna + fa + fc; //fila total Horizontal
                 datos.Add(new Tablita
                 {
                     iddireccion = item.iddireccion.Value,
@@ -447,7 +447,7 @@ namespace Indicadores.Controllers
                 Progreso = total_fp,
                 Na = total_fna,
                 Direccion = "Total",
-                Total = colspan
+                Total = total
             });
             return Json(datos);
         }
@@ -483,21 +483,21 @@ namespace Indicadores.Controllers
             {
                 idarbol = idarbol.Replace(' ', '+');
                 int arbolid = Int32.Parse(DecryptString(getkey(), idarbol));
-                var Dinamico = db.ArbolObjetivo.Where(x => x.idarbol == arbolid && x.idcampo == idcampo).ToList();
-                if (Dinamico.Count() > 0)
+                var objetivos = db.ArbolObjetivo.Where(x => x.idarbol == arbolid && x.idcampo == idcampo).ToList();
+                if (objetivos.Count() > 0)
                 {
-                    if (Dinamico.LastOrDefault().creado == true)
+                    if (objetivos.LastOrDefault().creado == true)
                     {
-                        var det = Dinamico.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
+                        var det = objetivos.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
                         if (!string.IsNullOrEmpty(det))
                         {
                             me.val1 = "1";
-                            me.val2 = EncryptString(getkey(), Dinamico.LastOrDefault().idcalendario.ToString());
+                            me.val2 = EncryptString(getkey(), objetivos.LastOrDefault().idcalendario.ToString());
                         }
                         else
                         {
                             me.val1 = "";
-                            me.val2 = EncryptString(getkey(), Dinamico.LastOrDefault().idcalendario.ToString());
+                            me.val2 = EncryptString(getkey(), objetivos.LastOrDefault().idcalendario.ToString());
                         }
                     }
                     else
@@ -509,19 +509,19 @@ namespace Indicadores.Controllers
                 }
                 else
                 {
-                    var Actividad = db.DetActividad.Include(x => x.Calendario).Where(x => x.idarbol == arbolid && x.idcampo == idcampo).ToList();
-                    if (Actividad.LastOrDefault().creado == true)
+                    var actividades = db.DetActividad.Include(x => x.Calendario).Where(x => x.idarbol == arbolid && x.idcampo == idcampo).ToList();
+                    if (actividades.LastOrDefault().creado == true)
                     {
-                        var det = Actividad.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
+                        var det = actividades.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
                         if (!string.IsNullOrEmpty(det))
                         {
                             me.val1 = "1";
-                            me.val2 = EncryptString(getkey(), Actividad.LastOrDefault().idcalendario.ToString());
+                            me.val2 = EncryptString(getkey(), actividades.LastOrDefault().idcalendario.ToString());
                         }
                         else
                         {
                             me.val1 = "";
-                            me.val2 = EncryptString(getkey(), Actividad.LastOrDefault().idcalendario.ToString());
+                            me.val2 = EncryptString(getkey(), actividades.LastOrDefault().idcalendario.ToString());
                         }
                     }
                     else
@@ -593,9 +593,9 @@ namespace Indicadores.Controllers
                 Font fonttablita3 = new Font(Font.HELVETICA, 6, Font.NORMAL, BaseColor.Black);
                 PdfPTable table = new PdfPTable(3);
                 string imagepath = Server.MapPath("~/Imagen/");
-                string imagenplease = imagepath + "Login2.png";
+                string rutaLogo = imagepath + "Login2.png";
 
-                Image selloGoberacion = Image.GetInstance(imagenplease);
+                Image selloGoberacion = Image.GetInstance(rutaLogo);
                 selloGoberacion.ScaleToFit(100, 80);
                 selloGoberacion.Alignment = Image.ALIGN_LEFT;
                 PdfPCell cellImagen = new PdfPCell(selloGoberacion);
@@ -989,11 +989,11 @@ namespace Indicadores.Controllers
                 tabla.AddCell(celda);
 
                 decimal meta = decimal.Parse(ficha.LastOrDefault().metavalor);
-                String mensual = String.Format("{0:n0}", meta);
+                String metaTexto = String.Format("{0:n0}", meta);
                 var esporcentaje = ficha.LastOrDefault().porcentaje;
                 if (esporcentaje == true)
                 {
-                    mensual += "%";
+                    metaTexto += "%";
                 }
                 celda = new PdfPCell(new Phrase("Meta", fontTitle));
                 celda.Colspan = 1;
@@ -1005,7 +1005,7 @@ namespace Indicadores.Controllers
                 celda.BackgroundColor = new BaseColor(228, 220, 215); ;
                 tabla.AddCell(celda);
 
-                celda = new PdfPCell(new Phrase(mensual, font));
+                celda = new PdfPCell(new Phrase(metaTexto, font));
                 celda.Colspan = 1;
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;
@@ -1221,9 +1221,9 @@ namespace Indicadores.Controllers
                 Font fonttablita3 = new Font(Font.HELVETICA, 6, Font.NORMAL, BaseColor.Black);
                 PdfPTable table = new PdfPTable(3);
                 string imagepath = Server.MapPath("~/Imagen/");
-                string imagenplease = imagepath + "Login2.png";
+                string rutaLogo = imagepath + "Login2.png";
 
-                Image selloGoberacion = Image.GetInstance(imagenplease);
+                Image selloGoberacion = Image.GetInstance(rutaLogo);
                 selloGoberacion.ScaleToFit(100, 80);
                 selloGoberacion.Alignment = Image.ALIGN_LEFT;
                 PdfPCell cellImagen = new PdfPCell(selloGoberacion);
@@ -1601,7 +1601,7 @@ namespace Indicadores.Controllers
                 celda.BorderColor = BaseColor.White;
                 tabla.AddCell(celda);
 
-                var mensual = ficha.LastOrDefault().meta.ToString();
+                var metaTexto = ficha.LastOrDefault().meta.ToString();
                 celda = new PdfPCell(new Phrase("Meta", fontTitle));
                 celda.Colspan = 1;
                 celda.BorderWidth = 1;
@@ -1612,7 +1612,7 @@ namespace Indicadores.Controllers
                 celda.BackgroundColor = new BaseColor(228, 220, 215); ;
                 tabla.AddCell(celda);
 
-                celda = new PdfPCell(new Phrase(mensual, font));
+                celda = new PdfPCell(new Phrase(metaTexto, font));
                 celda.Colspan = 1;
                 celda.PaddingBottom = 10f;
                 celda.PaddingTop = 10f;

@@ -64,7 +64,7 @@ namespace Indicadores.Controllers
 
                 // Ties in the count keep the order in which each description first appears in
                 // record.
-                var secre = from p in slist
+                var porDireccion = from p in slist
                             group p by p into g
                             let count = g.Count()
                             orderby count descending
@@ -72,7 +72,7 @@ namespace Indicadores.Controllers
                 
                 
                 var list = new List<Charts.GetTable>();
-                foreach (var s in secre)
+                foreach (var s in porDireccion)
                 {
                     Charts.GetTable objeto = new Charts.GetTable();
 

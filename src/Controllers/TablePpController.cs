@@ -63,7 +63,7 @@ namespace Indicadores.Controllers
 
                 // Sorted by descending count; OrderByDescending is stable, so equal counts stay in
                 // first-seen order.
-                var secre = from p in slist
+                var porDireccion = from p in slist
                             group p by p into g
                             let count = g.Count()
                             orderby count descending
@@ -71,7 +71,7 @@ namespace Indicadores.Controllers
                 
                 
                 var list = new List<Charts.GetTable>();
-                foreach (var s in secre)
+                foreach (var s in porDireccion)
                 {
                     Charts.GetTable objeto = new Charts.GetTable();
 
