@@ -101,58 +101,58 @@ namespace Indicadores.Controllers
         [HttpPost]
         public JsonResult Updateficha(CalendarioM NuevoRegistro)
         {
-            CalendarioM Json = new CalendarioM();
-            string r = "";
-            int idficha = int.Parse(NuevoRegistro.idficha.ToString());
+            CalendarioM anterior = new CalendarioM();
+            string sentencia = "";
+            int idficha = NuevoRegistro.idficha;
             Ficha tablaficha = db.Ficha.Include(x => x.CatObj_Estrat.CatEje).Where(x => x.idficha == idficha).First();
             try
             {
-                Json.idpp = NuevoRegistro.idpp;
-                Json.idficha = NuevoRegistro.idficha;
-                Json.Categoria = tablaficha.CatCategoria.descripcion;
-                Json.Secretaria = tablaficha.CatDirecciones.CatSecretarias.descripcion;
-                Json.Direccion = tablaficha.CatDirecciones.descripcion;
+                anterior.idpp = NuevoRegistro.idpp;
+                anterior.idficha = NuevoRegistro.idficha;
+                anterior.Categoria = tablaficha.CatCategoria.descripcion;
+                anterior.Secretaria = tablaficha.CatDirecciones.CatSecretarias.descripcion;
+                anterior.Direccion = tablaficha.CatDirecciones.descripcion;
                 if (tablaficha.CatObj_Estrat != null)
                 {
-                    Json.eje = tablaficha.CatObj_Estrat.CatEje.descripcion.ToString();
+                    anterior.eje = tablaficha.CatObj_Estrat.CatEje.descripcion.ToString();
                 }
                 if (tablaficha.CatObj_Estrat != null)
                 {
-                    Json.objetivo = tablaficha.CatObj_Estrat.descripcion.ToString();
+                    anterior.objetivo = tablaficha.CatObj_Estrat.descripcion.ToString();
                 }
                 if (tablaficha.CatNivObjetiv != null)
                 {
-                    Json.NivelObjetivo = tablaficha.CatNivObjetiv.descripcion.ToString();
+                    anterior.NivelObjetivo = tablaficha.CatNivObjetiv.descripcion.ToString();
                 }
                 if (tablaficha.CatMetodoCal != null)
                 {
-                    Json.TipoCalculo = tablaficha.CatMetodoCal.descripcion.ToString();
+                    anterior.TipoCalculo = tablaficha.CatMetodoCal.descripcion.ToString();
                 }
                 if (tablaficha.CatTipoIndicador != null)
                 {
-                    Json.TipoIndicador = tablaficha.CatTipoIndicador.descripcion.ToString();
+                    anterior.TipoIndicador = tablaficha.CatTipoIndicador.descripcion.ToString();
                 }
                 if (tablaficha.CatDimension != null)
                 {
-                    Json.Dimension = tablaficha.CatDimension.descripcion.ToString();
+                    anterior.Dimension = tablaficha.CatDimension.descripcion.ToString();
                 }
                 if (tablaficha.CatFrecuenciaMed != null)
                 {
-                    Json.Frecuencia = tablaficha.CatFrecuenciaMed.descripcion.ToString();
+                    anterior.Frecuencia = tablaficha.CatFrecuenciaMed.descripcion.ToString();
                 }
 
-                Json.nombindi = tablaficha.nombindi;
-                Json.descindicador = tablaficha.descindicador;
-                Json.obj_resnarr = tablaficha.obj_resnarr;
-                Json.variable1 = tablaficha.variable1;
-                Json.variable2 = tablaficha.variable2;
-                Json.unidadmedidavalor = tablaficha.unidadmedidavalor;
-                Json.metavalor = tablaficha.metavalor;
+                anterior.nombindi = tablaficha.nombindi;
+                anterior.descindicador = tablaficha.descindicador;
+                anterior.obj_resnarr = tablaficha.obj_resnarr;
+                anterior.variable1 = tablaficha.variable1;
+                anterior.variable2 = tablaficha.variable2;
+                anterior.unidadmedidavalor = tablaficha.unidadmedidavalor;
+                anterior.metavalor = tablaficha.metavalor;
                 if (tablaficha.anio != null)
                 {
-                    Json.anio = tablaficha.anio.Value;
+                    anterior.anio = tablaficha.anio.Value;
                 }
-                Json.mediosverificacion = tablaficha.mediosverificacion;
+                anterior.mediosverificacion = tablaficha.mediosverificacion;
 
                 tablaficha.idpp = NuevoRegistro.idpp;
                 tablaficha.idestatus = NuevoRegistro.idestaus;
@@ -184,7 +184,7 @@ namespace Indicadores.Controllers
                 tablaficha.rojo = NuevoRegistro.rojo;
                 tablaficha.supuestos = NuevoRegistro.Supuestos;
 
-                int idejecutora = int.Parse((String.IsNullOrEmpty(NuevoRegistro.UnidadAdmnEje.ToString()) ? "0" : NuevoRegistro.UnidadAdmnEje.ToString()));
+                int idejecutora = NuevoRegistro.UnidadAdmnEje;
                 tablaficha.idejecutora = idejecutora;
 
                 tablaficha.activo = true;
@@ -221,20 +221,20 @@ namespace Indicadores.Controllers
 
                 db.Entry(calendariosave).State = EntityState.Modified;
                 db.SaveChanges();
-                Json.Enero = calendariosave.enero;
-                Json.Febrero = calendariosave.febrero;
-                Json.Marzo = calendariosave.marzo;
-                Json.Abril = calendariosave.abril;
-                Json.Mayo = calendariosave.mayo;
-                Json.Junio = calendariosave.junio;
-                Json.Julio = calendariosave.julio;
-                Json.Agosto = calendariosave.agosto;
-                Json.Septiembre = calendariosave.septiembre;
-                Json.Octubre = calendariosave.octubre;
-                Json.Noviembre = calendariosave.noviembre;
-                Json.Diciembre = calendariosave.diciembre;
+                anterior.Enero = calendariosave.enero;
+                anterior.Febrero = calendariosave.febrero;
+                anterior.Marzo = calendariosave.marzo;
+                anterior.Abril = calendariosave.abril;
+                anterior.Mayo = calendariosave.mayo;
+                anterior.Junio = calendariosave.junio;
+                anterior.Julio = calendariosave.julio;
+                anterior.Agosto = calendariosave.agosto;
+                anterior.Septiembre = calendariosave.septiembre;
+                anterior.Octubre = calendariosave.octubre;
+                anterior.Noviembre = calendariosave.noviembre;
+                anterior.Diciembre = calendariosave.diciembre;
 
-                r = Newtonsoft.Json.JsonConvert.SerializeObject(new { Json });
+                sentencia = Newtonsoft.Json.JsonConvert.SerializeObject(new { Json = anterior });
 
                 List<DetalleCalendario> calendario = db.DetalleCalendario.Where(x => x.idcalendario == NuevoRegistro.idcalendario).ToList();
                 int contador = 0;
@@ -283,7 +283,7 @@ namespace Indicadores.Controllers
                     db.Entry(save).State = EntityState.Modified;
                     db.SaveChanges();
                 }
-                bitacora.fecha = DateTime.Now; bitacora.idacceso = User.Identity.GetIdLogin(); bitacora.sentencia = r; bitacora.parametro = NuevoRegistro.idficha.ToString(); bitacora.json = true; bitacora.tipo = 2; bitacora.componente = "Updateficha";
+                bitacora.fecha = DateTime.Now; bitacora.idacceso = User.Identity.GetIdLogin(); bitacora.sentencia = sentencia; bitacora.parametro = NuevoRegistro.idficha.ToString(); bitacora.json = true; bitacora.tipo = 2; bitacora.componente = "Updateficha";
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
 
@@ -291,11 +291,11 @@ namespace Indicadores.Controllers
             }
             catch (Exception e)
             {
-                Json.error = e.Message;
-                r = Newtonsoft.Json.JsonConvert.SerializeObject(new { error = Json });
+                anterior.error = e.Message;
+                sentencia = Newtonsoft.Json.JsonConvert.SerializeObject(new { error = anterior });
                 NuevoRegistro.activo = false;
-                Json.activo = false;
-                bitacora.fecha = DateTime.Now; bitacora.idacceso = 1; bitacora.sentencia =r; bitacora.componente = "ErrorUpdateficha";
+                anterior.activo = false;
+                bitacora.fecha = DateTime.Now; bitacora.idacceso = 1; bitacora.sentencia =sentencia; bitacora.componente = "ErrorUpdateficha";
                 // The change that failed is dropped, so that the log row below can be saved.
                 db.ChangeTracker.Entries().ToList().ForEach(x => x.State = EntityState.Detached);
                 db.Bitacora.Add(bitacora);
@@ -314,9 +314,9 @@ namespace Indicadores.Controllers
 
                 codigo = codigo.Replace(' ', '+');
                 string desencry = DecryptString(getkey(), codigo);
-                int iddet = int.Parse(desencry);
+                int idcalendario = int.Parse(desencry);
 
-                Calendario calendario = db.Calendario.Find(iddet);
+                Calendario calendario = db.Calendario.Find(idcalendario);
                
                 cal.idpp = calendario.Ficha.idpp.HasValue? calendario.Ficha.idpp.Value: 0;
                 cal.idficha = calendario.idficha.Value;
@@ -355,7 +355,7 @@ namespace Indicadores.Controllers
                 {
                     cal.porcentaje = false;
                 }
-                cal.idcalendario = iddet;
+                cal.idcalendario = idcalendario;
                 cal.mediosverificacion = calendario.Ficha.mediosverificacion;
                 cal.montosolicitado = calendario.montosoli;
 
@@ -378,7 +378,7 @@ namespace Indicadores.Controllers
                 ViewBag.idcategoria = EncryptString(getkey(), cal.idcategoria.ToString());
                 cal.idcap = calendario.Ficha.idcap.HasValue?calendario.Ficha.idcap.Value: 0;
                 cal.Supuestos = calendario.Ficha.supuestos;
-                int idejec = int.Parse((String.IsNullOrEmpty(calendario.Ficha.idejecutora.ToString()) ? "0" : calendario.Ficha.idejecutora.ToString()));
+                int idejec = calendario.Ficha.idejecutora ?? 0;
                 cal.UnidadAdmnEje = idejec;
                 cal.valorcant = calendario.Ficha.valorcant;
                 return View(cal);
@@ -401,9 +401,9 @@ namespace Indicadores.Controllers
 
                 codigo = codigo.Replace(' ', '+');
                 string desencry = DecryptString(getkey(), codigo);
-                int iddet = int.Parse(desencry);
+                int idcalendario = int.Parse(desencry);
 
-                Calendario calendario = db.Calendario.Find(iddet);
+                Calendario calendario = db.Calendario.Find(idcalendario);
                 
                 cal.idficha = calendario.idficha.Value;
                 cal.idcategoria = calendario.Ficha.idcategoria.HasValue ? calendario.Ficha.idcategoria.Value : 0;
@@ -441,7 +441,7 @@ namespace Indicadores.Controllers
                 {
                     cal.porcentaje = false;
                 }
-                cal.idcalendario = iddet;
+                cal.idcalendario = idcalendario;
                 cal.mediosverificacion = calendario.Ficha.mediosverificacion;
                 cal.montosolicitado = calendario.montosoli;
 
@@ -462,7 +462,7 @@ namespace Indicadores.Controllers
                 cal.idficha = calendario.idficha.Value;
                 cal.idarbol = calendario.idarbol.Value;
                 cal.Supuestos = calendario.Ficha.supuestos;
-                int idejec = int.Parse((String.IsNullOrEmpty(calendario.Ficha.idejecutora.ToString()) ? "0" : calendario.Ficha.idejecutora.ToString()));
+                int idejec = calendario.Ficha.idejecutora ?? 0;
                 cal.UnidadAdmnEje = idejec;
                 cal.valorcant = calendario.Ficha.valorcant;
                 return View(cal);
@@ -521,7 +521,7 @@ namespace Indicadores.Controllers
                 ficha.rojo = NuevoRegistro.rojo;
                 ficha.supuestos = NuevoRegistro.Supuestos;
 
-                int idejecutora = int.Parse((String.IsNullOrEmpty(NuevoRegistro.UnidadAdmnEje.ToString()) ? "0" : NuevoRegistro.UnidadAdmnEje.ToString()));
+                int idejecutora = NuevoRegistro.UnidadAdmnEje;
                 ficha.idejecutora = idejecutora;
 
                 ficha.orden = NuevoRegistro.orden;
@@ -559,7 +559,7 @@ namespace Indicadores.Controllers
                 List<Meses> lista = new List<Meses>();
 
 
-                int arbol = int.Parse((String.IsNullOrEmpty(NuevoRegistro.idarbol.ToString()) ? "0" : NuevoRegistro.idarbol.ToString()));
+                int arbol = NuevoRegistro.idarbol;
 
                 
                 updateCalendario.idarbol = arbol;
@@ -659,21 +659,21 @@ namespace Indicadores.Controllers
                         var objetivos = db.ArbolObjetivo.Where(x => x.idcampo == NuevoRegistro.idcampo && x.idarbol == NuevoRegistro.idarbol).ToList();
                         if (objetivos.Count > 0)
                         {
-                            int idar = objetivos.FirstOrDefault().idarbolobj;
-                            ArbolObjetivo arbol1 = db.ArbolObjetivo.Find(idar);
-                            arbol1.idcalendario = updateCalendario.idcalendario;
-                            arbol1.creado = true;
-                            db.Entry(arbol1).State = EntityState.Modified;
+                            int idarbolobj = objetivos.FirstOrDefault().idarbolobj;
+                            ArbolObjetivo objetivo = db.ArbolObjetivo.Find(idarbolobj);
+                            objetivo.idcalendario = updateCalendario.idcalendario;
+                            objetivo.creado = true;
+                            db.Entry(objetivo).State = EntityState.Modified;
                             db.SaveChanges();
                         }
                         else
                         {
-                             var y = db.DetActividad.Where(x => x.idcampo == NuevoRegistro.idcampo && x.idarbol == NuevoRegistro.idarbol).ToList();
-                             int idar = y.FirstOrDefault().idactividad;
-                            DetActividad arbol1 = db.DetActividad.Find(idar);
-                            arbol1.idcalendario = updateCalendario.idcalendario;
-                            arbol1.creado = true;
-                            db.Entry(arbol1).State = EntityState.Modified;
+                             var actividades = db.DetActividad.Where(x => x.idcampo == NuevoRegistro.idcampo && x.idarbol == NuevoRegistro.idarbol).ToList();
+                             int idactividad = actividades.FirstOrDefault().idactividad;
+                            DetActividad actividad = db.DetActividad.Find(idactividad);
+                            actividad.idcalendario = updateCalendario.idcalendario;
+                            actividad.creado = true;
+                            db.Entry(actividad).State = EntityState.Modified;
                             db.SaveChanges();
                         }
                     }
@@ -896,9 +896,9 @@ namespace Indicadores.Controllers
             String result = "";
             try
             {
-                Ficha  proga = db.Ficha.Find(id);
-                proga.activo = false;
-                db.Entry(proga).State = EntityState.Modified;
+                Ficha  ficha = db.Ficha.Find(id);
+                ficha.activo = false;
+                db.Entry(ficha).State = EntityState.Modified;
                 db.SaveChanges();
                 bitacora.fecha = DateTime.Now; bitacora.idacceso = User.Identity.GetIdLogin(); bitacora.sentencia ="id ficha:"+id.ToString() ; bitacora.componente = "BorraRegistroFicha";
                 db.Bitacora.Add(bitacora);
@@ -1032,10 +1032,7 @@ namespace Indicadores.Controllers
 
         public String getkey()
         {
-            String key = db.Parametros.Find(2).descripcion;
-
-
-            return key;
+            return db.Parametros.Find(2).descripcion;
         }
 
         public static string DecryptString(string key, string cipherText)
@@ -1056,9 +1053,9 @@ namespace Indicadores.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream(buffer, 16, buffer.Length - 48))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
                             return streamReader.ReadToEnd();
                         }
@@ -1082,9 +1079,9 @@ namespace Indicadores.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
                             streamWriter.Write(plainText);
                         }
