@@ -237,7 +237,7 @@ namespace Indicadores.Controllers
             ficha.idpp = idprogpres;
             ficha.fecharegistro = DateTime.Now;
             ficha.idestatus = 0;  //Sin validar
-            ficha.idcategoria = Convert.ToInt32(2);
+            ficha.idcategoria = 2;
             ficha.idsecretaria = User.Identity.GetIdSecretaria();
             ficha.iddireccion = User.Identity.GetIdDireccion();
             ficha.idobjetiv = null;
@@ -363,7 +363,7 @@ namespace Indicadores.Controllers
 
             //Causa + Subcausa
             int totalcausa = 0;
-            DetActividad subcausa = new DetActividad();
+            DetActividad actividad = new DetActividad();
             foreach (string item in subcausas)
             {
                 int Fila = int.Parse(item.ToString().Substring(0, 1));
@@ -387,14 +387,14 @@ namespace Indicadores.Controllers
 
                 for (int k = 1; k <= filahija; k++)
                 {
-                    subcausa.idarboldet = arbolobjcom.idarbolobj;
-                    subcausa.descripcion = Arbol["subcausa" + Fila + k];
-                    subcausa.idcampo = "actividad" + Fila + k;
-                    subcausa.idnivelobj = 1;
-                    subcausa.idarbol = arbiolid;
-                    subcausa.orden = (2 + Fila).ToString() + k; 
+                    actividad.idarboldet = arbolobjcom.idarbolobj;
+                    actividad.descripcion = Arbol["subcausa" + Fila + k];
+                    actividad.idcampo = "actividad" + Fila + k;
+                    actividad.idnivelobj = 1;
+                    actividad.idarbol = arbiolid;
+                    actividad.orden = (2 + Fila).ToString() + k; 
 
-                    db.DetActividad.Add(subcausa);
+                    db.DetActividad.Add(actividad);
                     db.SaveChanges();
                 }
 
@@ -485,7 +485,7 @@ namespace Indicadores.Controllers
             List<Actividades> Listactividades = new List<Actividades>();
             List<Proposito> Listproposito = new List<Proposito>();
 
-            string spanna = "";
+            string icono = "";
 
             foreach (var item in lsArbolOjetivo)
             {
@@ -499,20 +499,20 @@ namespace Indicadores.Controllers
                         string tdsubcausa = "<td class='tdsubcausa" + (item.idcampo).Replace("componente", "") + " totalsubcausa' > " +
                             "<table id='tableSub" + (item.idcampo).Replace("componente", "") + "' class='display responsive nowrap '> ";
 
-                        List<DetActividad> lsDetSubCausa = db.DetActividad.Where(x => x.idarboldet == item.idarbolobj).OrderBy(x => x.idactividad).OrderBy(x => x.idactividad).ToList();
-                        foreach (var itemsub in lsDetSubCausa)
+                        List<DetActividad> lsDetActividad = db.DetActividad.Where(x => x.idarboldet == item.idarbolobj).OrderBy(x => x.idactividad).OrderBy(x => x.idactividad).ToList();
+                        foreach (var itemsub in lsDetActividad)
                         {
-                            spanna = "";
+                            icono = "";
 
                                 if (itemsub.idcalendario != null)                               
-                                    spanna = "<strong data-toggle='tooltip' data-placement='top'  ><i class='fa fa fa-check-circle' style='color:green;'></i></strong>";
+                                    icono = "<strong data-toggle='tooltip' data-placement='top'  ><i class='fa fa fa-check-circle' style='color:green;'></i></strong>";
                                 else
-                                    spanna = "<strong data-toggle='tooltip' data-placement='top' title='Este indicador no cuenta con ficha técnica'><i class='fa fa fa-exclamation-circle' style='color:red;'></i></strong>";
+                                    icono = "<strong data-toggle='tooltip' data-placement='top' title='Este indicador no cuenta con ficha técnica'><i class='fa fa fa-exclamation-circle' style='color:red;'></i></strong>";
 
 
                             tdsubcausa = tdsubcausa + "<tr class='tabletrSub" + (item.idcampo).Replace("componente", "") + "'" +
                                       " id='tabletrSub" + (itemsub.idcampo).Replace("actividad", "") + "'>" +
-                                      "<td>" + spanna + " <textarea  ondblclick='GetFicha(this.id ," + itemsub.orden + ")' readonly class='form-control subcausa subcausa" + (item.idcampo).Replace("componente", "") + "'  " +
+                                      "<td>" + icono + " <textarea  ondblclick='GetFicha(this.id ," + itemsub.orden + ")' readonly class='form-control subcausa subcausa" + (item.idcampo).Replace("componente", "") + "'  " +
                                       "id='" + (itemsub.idcampo) + "' name='" + (itemsub.idcampo) + "'  rows='3'>" +
                                        HttpUtility.HtmlEncode(itemsub.descripcion) + "</textarea> </td></tr>";
 
@@ -617,8 +617,8 @@ namespace Indicadores.Controllers
                     {
 
                         /////established 1 is avaible to edit first info
-                        string hola = lsArbol.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
-                        if (!string.IsNullOrEmpty(hola))//<> null
+                        string avance = lsArbol.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
+                        if (!string.IsNullOrEmpty(avance))//<> null
                         {
                             valida.val1 = "1";
 
@@ -653,8 +653,8 @@ namespace Indicadores.Controllers
 
 
                         /////established 1 is avaible to edit first info
-                        string hola = lsDArbol.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
-                        if (!string.IsNullOrEmpty(hola))//<> null
+                        string avance = lsDArbol.LastOrDefault().Calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault()?.avancemesrep;
+                        if (!string.IsNullOrEmpty(avance))//<> null
                         {
                             valida.val1 = "1";
 
@@ -729,9 +729,9 @@ namespace Indicadores.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter streamWriter = new StreamWriter((Stream)cryptoStream))
+                        using (StreamWriter streamWriter = new StreamWriter(cryptoStream))
                         {
                             streamWriter.Write(plainText);
                         }
@@ -768,9 +768,9 @@ namespace Indicadores.Controllers
 
                 using (MemoryStream memoryStream = new MemoryStream(buffer, 16, buffer.Length - 48))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
-                        using (StreamReader streamReader = new StreamReader((Stream)cryptoStream))
+                        using (StreamReader streamReader = new StreamReader(cryptoStream))
                         {
                             return streamReader.ReadToEnd();
                         }
