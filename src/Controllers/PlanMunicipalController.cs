@@ -25,8 +25,8 @@ namespace Indicadores.Controllers
         public ActionResult ReporteAnace(string cf_d4k_f4)
         {
             cf_d4k_f4 = cf_d4k_f4.Replace(' ', '+');
-            var idencriptado = DecryptString(getkey(), cf_d4k_f4);
-            Guid guids = Guid.Parse(idencriptado);
+            var desencriptado = DecryptString(getkey(), cf_d4k_f4);
+            Guid guids = Guid.Parse(desencriptado);
             var lista = db.Tb_Indicador.Where(x => x.guids == guids).ToList();
             var datos = lista.LastOrDefault();
             return View(datos);
@@ -108,8 +108,7 @@ namespace Indicadores.Controllers
 
         public string getkey()
         {
-            var x = db.Parametros.Find(2);
-            return x.descripcion;
+            return db.Parametros.Find(2).descripcion;
         }
 
         public static string DecryptString(string key, string cipherText)
@@ -119,7 +118,7 @@ namespace Indicadores.Controllers
 
             using (Aes aes = Aes.Create())
             {
-                aes.Key = UTF8Encoding.UTF8.GetBytes(key);
+                aes.Key = Encoding.UTF8.GetBytes(key);
                 // The token is IV, ciphertext and an HMAC of both: a changed or forged token is refused
                 // before anything is decrypted.
                 IdToken.Check(aes.Key, buffer);
@@ -147,7 +146,7 @@ namespace Indicadores.Controllers
 
             using (Aes aes = Aes.Create())
             {
-                aes.Key = UTF8Encoding.UTF8.GetBytes(key);
+                aes.Key = Encoding.UTF8.GetBytes(key);
                 // A new random IV for each token; it goes in front of the ciphertext.
                 iv = aes.IV;
 
@@ -376,8 +375,8 @@ namespace Indicadores.Controllers
         public JsonResult GetData(string idindicador)
         {
             idindicador = idindicador.Replace(' ', '+');
-            var idencriptado = DecryptString(getkey(), idindicador);
-            int id =int.Parse(idencriptado);
+            var desencriptado = DecryptString(getkey(), idindicador);
+            int id =int.Parse(desencriptado);
             var historico=(db.detalleindicadors.Where(x => x.idindicador == id).ToList()).OrderBy(x=>x.iddetindic);
             List<DetalleIndicadorPmd> det = new List<DetalleIndicadorPmd>();
             foreach(var x in historico)
@@ -462,13 +461,11 @@ namespace Indicadores.Controllers
             Error err = new Error();
             try
             {
-                bool RegresaJson = true;
                 string NombreFile = "";
                
-                string mensaje = "";
                 idindicador=idindicador.Replace(' ', '+');
-                var idencriptado = DecryptString(getkey(), idindicador);
-                int id = int.Parse(idencriptado);
+                var desencriptado = DecryptString(getkey(), idindicador);
+                int id = int.Parse(desencriptado);
                 detalleindicador detalle = db.detalleindicadors.Find(id); 
                 HttpFileCollectionBase fileCollection = Request.Files;
 
@@ -476,11 +473,11 @@ namespace Indicadores.Controllers
                 for (int i = 0; i < fileCollection.Count; i++)
                 {
                    
-                    HttpPostedFileBase itemData2 = fileCollection[i];
+                    HttpPostedFileBase file = fileCollection[i];
                     string filename = fileCollection.AllKeys[i].ToString();
-                    NombreFile = itemData2.FileName;
+                    NombreFile = file.FileName;
 
-                    if (itemData2 != null && itemData2.ContentLength > 0)
+                    if (file != null && file.ContentLength > 0)
                     {
                         var path = "";
                         var dir = "";
@@ -493,15 +490,15 @@ namespace Indicadores.Controllers
                         {
                             System.IO.Directory.CreateDirectory(saveLocation);
                         }
-                        int fileSize = itemData2.ContentLength;
-                        string contentType = itemData2.ContentType;
+                        int fileSize = file.ContentLength;
+                        string contentType = file.ContentType;
                         byte[] fileBytes = new byte[] { };
 
-                        using (System.IO.BinaryReader theReader = new System.IO.BinaryReader(itemData2.InputStream))
+                        using (System.IO.BinaryReader theReader = new System.IO.BinaryReader(file.InputStream))
                         {
-                            fileBytes = theReader.ReadBytes(itemData2.ContentLength);
+                            fileBytes = theReader.ReadBytes(file.ContentLength);
                         }
-                        var result = _comprimirArchivo(itemData2.FileName, fileBytes);
+                        var result = _comprimirArchivo(file.FileName, fileBytes);
 
                         bool EsCorrecto = false;
                         var extFile = Path.GetExtension(NombreFile);
@@ -534,8 +531,8 @@ namespace Indicadores.Controllers
 
                         if (EsCorrecto)
                         {
-                            var FileDel = new FileInfo(saveLocation1+detalle.guid+".gz");
-                            bool exists = FileDel.Exists;                           
+                            var fileInfo = new FileInfo(saveLocation1+detalle.guid+".gz");
+                            bool exists = fileInfo.Exists;                           
                             if (remplazo)
                             {
                                 exists = false;                                                      
@@ -634,8 +631,8 @@ namespace Indicadores.Controllers
 
 
                 name = name.Replace(' ', '+');
-                var idencriptado = DecryptString(getkey(), name);
-                int id = int.Parse(idencriptado);
+                var desencriptado = DecryptString(getkey(), name);
+                int id = int.Parse(desencriptado);
                 detalleindicador Archivo = db.detalleindicadors.Find(id);
                 if (Archivo == null)
                 {
