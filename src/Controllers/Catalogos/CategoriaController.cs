@@ -66,10 +66,10 @@ namespace Indicadores.Controllers.Catalogos
             string textItem = "";
             try
             {
-                CatCategoria clasificacionAmbiental = new CatCategoria();
-                clasificacionAmbiental.descripcion = descripcion.Trim();
-                clasificacionAmbiental.activo = true;
-                db.CatCategorias.Add(clasificacionAmbiental);
+                CatCategoria categoria = new CatCategoria();
+                categoria.descripcion = descripcion.Trim();
+                categoria.activo = true;
+                db.CatCategorias.Add(categoria);
                 db.SaveChanges();
                 bitacora.fecha = DateTime.Now;
                 bitacora.idacceso = User.Identity.GetIdLogin();
@@ -100,10 +100,10 @@ namespace Indicadores.Controllers.Catalogos
             string textItem = "";
             try
             {
-                CatCategoria clasificacionAmbiental = db.CatCategorias.Find(id);
-                string descAnterior = clasificacionAmbiental.descripcion;
-                clasificacionAmbiental.descripcion = descripcion.Trim();
-                db.Entry(clasificacionAmbiental).State = System.Data.Entity.EntityState.Modified;
+                CatCategoria categoria = db.CatCategorias.Find(id);
+                string descAnterior = categoria.descripcion;
+                categoria.descripcion = descripcion.Trim();
+                db.Entry(categoria).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 bitacora.fecha = DateTime.Now;
                 bitacora.idacceso = User.Identity.GetIdLogin();
@@ -145,7 +145,7 @@ namespace Indicadores.Controllers.Catalogos
         [HttpPost]
         public  ActionResult GetTableData()
         {
-            JsonResult pp = new JsonResult();
+            JsonResult result = new JsonResult();
             try
             {
                 //Table Search
@@ -178,7 +178,7 @@ namespace Indicadores.Controllers.Catalogos
                 });
 
                 //Return info
-                pp = Json(new
+                result = Json(new
                 {
                     draw = Convert.ToInt32(draw),
                     recordsTotal = totalRecords,
@@ -197,7 +197,7 @@ namespace Indicadores.Controllers.Catalogos
                 db.SaveChanges();
             }
 
-            return pp;
+            return result;
         }
 
         private List<CatCategoria> SortTableData(string order, string orderDir, List<CatCategoria> data)

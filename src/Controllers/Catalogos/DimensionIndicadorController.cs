@@ -145,7 +145,7 @@ namespace Indicadores.Controllers.Catalogos
         [HttpPost]
         public  ActionResult GetTableData()
         {
-            JsonResult pp = new JsonResult();
+            JsonResult result = new JsonResult();
             try
             {
                 //Table Search
@@ -178,7 +178,7 @@ namespace Indicadores.Controllers.Catalogos
                 });
 
                 //Return info
-                pp = Json(new
+                result = Json(new
                 {
                     draw = Convert.ToInt32(draw),
                     recordsTotal = totalRecords,
@@ -197,7 +197,7 @@ namespace Indicadores.Controllers.Catalogos
                 db.SaveChanges();
             }
 
-            return pp;
+            return result;
         }
 
         private List<CatDimension> SortTableData(string order, string orderDir, List<CatDimension> data)

@@ -168,13 +168,13 @@ namespace Indicadores.Controllers.Catalogos
                 }
 
                 data = SortTableData(order,orderDir,data);
-                int totalRecords = data.Count();
+                int recFilter = data.Count();
                 data = data.Skip(startRec).Take(pageSize).ToList();
 
                 var jsonData = new
                 {
                     draw = Convert.ToInt32(draw),
-                    recordsFiltered = totalRecords,
+                    recordsFiltered = recFilter,
                     recordsTotal = recordsTotal,
                     data = (from d in data
                         select new 

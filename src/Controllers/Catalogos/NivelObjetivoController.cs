@@ -104,7 +104,7 @@ namespace Indicadores.Controllers.Catalogos
             try
             {
                 CatNivObjetiv r = db.CatNivObjetiv.Find(id);
-                string xd = r.descripcion;
+                string descAnterior = r.descripcion;
                 r.descripcion = descripcion.Trim();
                 db.Entry(r).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
@@ -112,7 +112,7 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.fecha = DateTime.Now;
                 bitacora.idacceso = User.Identity.GetIdLogin();
                 bitacora.sentencia = "NivelObj:" + descripcion;
-                bitacora.componente = "UpdateNivelObj: "+xd;
+                bitacora.componente = "UpdateNivelObj: "+descAnterior;
                 bitacora.parametro = id.ToString();
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
@@ -193,23 +193,23 @@ namespace Indicadores.Controllers.Catalogos
         }
         private List<CatNivObjetiv> SortTableData(string order, string orderDir, List<CatNivObjetiv> data)
         {
-            var data_colonnes = new List<CatNivObjetiv>();
+            var lstSorted = new List<CatNivObjetiv>();
             try
             {
                 switch (order)
                 {
                     case "0":
-                        data_colonnes = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
                            data.OrderByDescending(p => p.idnivelobj).ToList() :
                            data.OrderBy(p => p.idnivelobj).ToList();
                         break;
                     case "1":
-                        data_colonnes = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
                            data.OrderByDescending(p => p.descripcion).ToList() :
                            data.OrderBy(p => p.descripcion).ToList();
                         break;
                     default:
-                        data_colonnes = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
                             data.OrderByDescending(p => p.idnivelobj).ToList() :
                             data.OrderBy(p => p.idnivelobj).ToList();
                         break;
@@ -226,7 +226,7 @@ namespace Indicadores.Controllers.Catalogos
                 db.SaveChanges();
             }
 
-            return data_colonnes;
+            return lstSorted;
         }
 
         protected override void Dispose(bool disposing)

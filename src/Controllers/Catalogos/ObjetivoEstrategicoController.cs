@@ -110,7 +110,7 @@ namespace Indicadores.Controllers.Catalogos
             try
             {
                 CatObj_Estrat r = db.CatObj_Estrat.Find(idobjetiv);
-                string xd = r.descripcion;
+                string descAnterior = r.descripcion;
                 r.ideje = ideje;
                 r.descripcion = descripcion.Trim();
                 db.Entry(r).State = System.Data.Entity.EntityState.Modified;
@@ -119,7 +119,7 @@ namespace Indicadores.Controllers.Catalogos
                 bitacora.fecha = DateTime.Now;
                 bitacora.idacceso = User.Identity.GetIdLogin();
                 bitacora.sentencia = "descripcion:" + descripcion + ". ideje:" + ideje; ;
-                bitacora.componente = "UpdateObjetivoEstrategico - " + xd;
+                bitacora.componente = "UpdateObjetivoEstrategico - " + descAnterior;
                 bitacora.parametro = idobjetiv.ToString();
                 db.Bitacora.Add(bitacora);
                 db.SaveChanges();
@@ -204,23 +204,23 @@ namespace Indicadores.Controllers.Catalogos
         }
         private List<CatObj_Estrat> SortTableData(string order, string orderDir, List<CatObj_Estrat> data)
         {
-            var data_colonnes = new List<CatObj_Estrat>();
+            var lstSorted = new List<CatObj_Estrat>();
             try
             {
                 switch (order)
                 {
                     case "0":
-                        data_colonnes = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
                            data.OrderByDescending(p => p.idobjetiv).ToList() :
                            data.OrderBy(p => p.idobjetiv).ToList();
                         break;
                     case "1":
-                        data_colonnes = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
                            data.OrderByDescending(p => p.CatEje.descripcion).ToList() :
                            data.OrderBy(p => p.CatEje.descripcion).ToList();
                         break;
                     default:
-                        data_colonnes = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
+                        lstSorted = orderDir.Equals("DESC", StringComparison.CurrentCultureIgnoreCase) ?
                             data.OrderByDescending(p => p.idobjetiv).ToList() :
                             data.OrderBy(p => p.idobjetiv).ToList();
                         break;
@@ -237,7 +237,7 @@ namespace Indicadores.Controllers.Catalogos
                 db.SaveChanges();
             }
 
-            return data_colonnes;
+            return lstSorted;
         }
 
         protected override void Dispose(bool disposing)

@@ -154,9 +154,9 @@ namespace Indicadores.Controllers.Catalogos
         public JsonResult Get(int id)
         {
             CatSentidoInd cat = new CatSentidoInd();
-            CatSentidoInd sec = db.CatSentidoInd.Find(id);
-            cat.descripcion = sec.descripcion;
-            cat.idsentido = sec.idsentido;
+            CatSentidoInd sentido = db.CatSentidoInd.Find(id);
+            cat.descripcion = sentido.descripcion;
+            cat.idsentido = sentido.idsentido;
             
             return Json(cat, JsonRequestBehavior.AllowGet);
         }
