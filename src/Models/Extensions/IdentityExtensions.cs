@@ -51,18 +51,18 @@ namespace Indicadores.Models.Extensions
             return Convert.ToInt32(claim.Value);
         }
 
-        public static string GetName(this IIdentity idenity)
+        public static string GetName(this IIdentity identity)
         {
-            Claim claim = ((ClaimsIdentity)idenity).FindFirst("Name");
+            Claim claim = ((ClaimsIdentity)identity).FindFirst("Name");
             if (claim == null)
                 return string.Empty;
 
             return claim.Value;
         }
 
-        public static string GetUser(this IIdentity idenity)
+        public static string GetUser(this IIdentity identity)
         {
-            Claim claim = ((ClaimsIdentity)idenity).FindFirst("userLogin");
+            Claim claim = ((ClaimsIdentity)identity).FindFirst("userLogin");
             if (claim == null)
                 return string.Empty;
 
@@ -94,9 +94,9 @@ namespace Indicadores.Models.Extensions
             return Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
 
-        public static string GetProveedor(this IIdentity idenity)
+        public static string GetProveedor(this IIdentity identity)
         {
-            Claim claim = ((ClaimsIdentity)idenity).FindFirst("proveedor");
+            Claim claim = ((ClaimsIdentity)identity).FindFirst("proveedor");
             if (claim == null)
                 return string.Empty;
 

@@ -12,7 +12,7 @@ namespace Indicadores.Models.Indicador
         public string givenName { get; set; }
         public string sn { get; set; }
         public string displayName { get; set; }
-        public string physucalDeliveryOfficeName { get; set; }
+        public string physicalDeliveryOfficeName { get; set; }
         public string department { get; set; }
         public string sAMAccountName { get; set; }
         public string distinguishedName { get; set; }

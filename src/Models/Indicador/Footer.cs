@@ -11,16 +11,12 @@ namespace Indicadores.Models.Indicador
     {
         public override void OnEndPage(PdfWriter writer, iTextSharp.text.Document doc)
         {
-            Font subTitlefont = new Font(Font.HELVETICA, 14, Font.BOLD, BaseColor.White);
             Font Infofont = new Font(Font.HELVETICA, 8, Font.NORMAL, BaseColor.Black);
-            Font Headerfont = new Font(Font.HELVETICA, 8, Font.BOLD, BaseColor.Black);
 
             PdfPTable table = new PdfPTable(1);
             // A fixed TotalWidth is required before WriteSelectedRows can lay the table out.
             table.TotalWidth = 611f;
             PdfPCell cell = new PdfPCell(new Phrase("SELDARIO-PEP-23 01/08/22", Infofont));
-            cell.HorizontalAlignment = Element.ALIGN_CENTER;
-            // The later assignment wins, so the text is right-aligned.
             cell.HorizontalAlignment = Element.ALIGN_RIGHT;
             cell.PaddingRight = 10;
             cell.PaddingBottom = 5;

@@ -1,4 +1,3 @@
-using Indicadores.Models.Api;
 using Indicadores.Models.Sistema;
 using Indicadores.Models.SistemaPostgreSql;
 using Microsoft.Owin.Security.OAuth;
@@ -24,7 +23,6 @@ namespace Indicadores.Models.Security
             // A context per request: the one provider serves token requests that run at the same time.
             ApplicationDbConext db = new ApplicationDbConext();
             var user = db.Acceso.Where(x => x.usuario == context.UserName).FirstOrDefault();
-            Login log = new Login();
             // Checks the group before the directory call, so non-admins never reach the directory.
             if(user != null && user.idgrupo == 1
                 && new ActiveDirectoryValidator().IsAuthenticated(context.UserName, context.Password))

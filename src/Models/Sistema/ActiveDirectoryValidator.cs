@@ -112,7 +112,7 @@ namespace Indicadores.Models.Sistema
                             ad.givenName = (String)result.Properties["givenname"][0];
                             ad.sn = (String)result.Properties["sn"][0];
                             ad.displayName = (String)result.Properties["displayname"][0];
-                            ad.physucalDeliveryOfficeName = (String)result.Properties["physicaldeliveryofficename"][0];
+                            ad.physicalDeliveryOfficeName = (String)result.Properties["physicaldeliveryofficename"][0];
                             ad.sAMAccountName = (String)result.Properties["samaccountname"][0];
                             ad.distinguishedName = (String)result.Properties["distinguishedname"][0];
                             ad.userPrincipalName = (String)result.Properties["userprincipalname"][0];

@@ -31,7 +31,7 @@ namespace Indicadores.Models.Sistema
                     currentController += "Controller";
                     var currentAction = filterContext.RouteData.Values["action"].ToString();
                     int idEmpleado = currentUser.Identity.GetIdEmpleado();
-                    int idGrupo = Convert.ToInt32(currentUser.Identity.GetIdGrupo());
+                    int idGrupo = currentUser.Identity.GetIdGrupo();
                     // Each permission's Recurso loads lazily, one query per row, while the context
                     // is open.
                     var permisos = db.Permisoes.Where(x => x.idgrupo == idGrupo).ToList();
