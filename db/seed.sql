@@ -1,4 +1,4 @@
--- Indicadores: minimal data the code needs (shared/JOBS.md "Data the code needs"). Load after schema.sql.
+-- Indicadores: minimal data the code needs. Load after schema.sql.
 
 -- Parametros: 2 = AES key (exactly 16 ASCII chars), 3 = folio counter (seeded sheets use 1001-1005).
 INSERT INTO parametros (idparametro, valor, descripcion, activo) VALUES

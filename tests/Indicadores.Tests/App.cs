@@ -84,7 +84,7 @@ namespace Indicadores.Tests
             return client.Post(url, fields.ToArray()).Json();
         }
 
-        /// <summary>Runs a query on the application's database (to check what a job wrote).</summary>
+        /// <summary>Runs a query on the application's database (to check what a request wrote).</summary>
         public static object Scalar(string sql, params object[] values)
         {
             var cs = Regex.Match(File.ReadAllText(Path.Combine(Root, "src", "Web.config")),

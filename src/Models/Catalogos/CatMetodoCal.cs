@@ -5,7 +5,7 @@ using System.Web;
 namespace Indicadores.Models.Catalogos
 {
     /// <summary>
-    /// Maps to public.cat_metodocalc; class name differs from file name.
+    /// Maps to public.cat_metodocalc; idmetcal is the primary key.
     /// </summary>
     [Table("cat_metodocalc", Schema = "public")]
     public class CatMetodoCal

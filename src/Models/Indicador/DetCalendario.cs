@@ -32,7 +32,7 @@ namespace Indicadores.Models.Indicador
         public bool capturado { get; set; }
 
         /// <summary>
-        /// Integer variation used by views.
+        /// 1 when the sheet's calculation method is the variation (idmetcal 2), else 0.
         /// </summary>
         public int Variacion { get; set; }
 

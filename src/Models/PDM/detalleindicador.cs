@@ -61,7 +61,7 @@ namespace Indicadores.Models.PDM
         public string path { get; set; }
         public string code { get; set; }
         /// <summary>
-        /// Flags whether this month's result has been captured.
+        /// True when the result is of the current month, the one open to capture.
         /// </summary>
         public bool captura { get; set; }
         public string desmes { get; set; }
