@@ -1,7 +1,7 @@
 namespace Indicadores.Models.Indicador
 {
     /// <summary>
-    /// Monthly value for charts, stored as a float.
+    /// A month's programmed value, from which a calendar's monthly detail rows are made.
     /// </summary>
     public class Meses
     {

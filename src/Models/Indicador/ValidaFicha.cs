@@ -1,7 +1,7 @@
 namespace Indicadores.Models.Indicador
 {
     /// <summary>
-    /// Pair of values checked when validating a sheet.
+    /// Answer of ValidaFicha: val1 "0" no sheet yet, "" sheet without progress, "1" progress reported; val2 the calendar's id token.
     /// </summary>
     public class ValidaFicha 
     {

@@ -19,7 +19,7 @@ namespace Indicadores.Models.PDM
         public int idfrecuencia { get; set; }
         public int ideje { get; set; }
         /// <summary>
-        /// Nullable foreign keys let an indicator be saved before a secretaría or direction is
+        /// Nullable foreign keys let an indicator be saved before a secretaría, sentido or objective is
         /// assigned.
         /// </summary>
         public Nullable<int> idsecretaria { get; set; }
