@@ -499,7 +499,7 @@ namespace Indicadores.Controllers
                         string tdsubcausa = "<td class='tdsubcausa" + (item.idcampo).Replace("componente", "") + " totalsubcausa' > " +
                             "<table id='tableSub" + (item.idcampo).Replace("componente", "") + "' class='display responsive nowrap '> ";
 
-                        List<DetActividad> lsDetActividad = db.DetActividad.Where(x => x.idarboldet == item.idarbolobj).OrderBy(x => x.idactividad).OrderBy(x => x.idactividad).ToList();
+                        List<DetActividad> lsDetActividad = db.DetActividad.Where(x => x.idarboldet == item.idarbolobj).OrderBy(x => x.idactividad).ToList();
                         foreach (var itemsub in lsDetActividad)
                         {
                             icono = "";

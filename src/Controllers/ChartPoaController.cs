@@ -64,9 +64,6 @@ namespace Indicadores.Controllers
                     }
                     else
                     {
-                        // Same lookup as above, repeated now that a value is known to exist; the
-                        // earlier null-conditional already covers a schedule with no detail rows.
-                        avan = item.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
 
                         // Throws FormatException on non-numeric progress, which fails the whole
                         // request through the catch rather than skipping that one schedule.

@@ -59,7 +59,6 @@ namespace Indicadores.Controllers
                     }
                     else
                     {
-                        avanceMes = calendario.DetalleCalendario.Where(x => x.avancemesrep != null).LastOrDefault().avancemesrep;
                         // double.Parse uses the server culture, so a value like "45.5" may read
                         // differently under a comma-decimal culture; unparseable text ends in the
                         // 400 response.

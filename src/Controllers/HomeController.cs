@@ -150,7 +150,6 @@ namespace Indicadores.Controllers
                     }
                     else
                     {
-                        avance = (item.DetalleCalendario.Where(x => x.avancemesrep != null)).LastOrDefault().avancemesrep;
                         aux = decimal.Parse(avance);
                         if (aux >= 0 && aux <= 50)
                         {
@@ -230,7 +229,6 @@ namespace Indicadores.Controllers
                     }
                     else
                     {
-                        avance = (item.DetalleCalendario.Where(x => x.avancemesrep != null)).LastOrDefault().avancemesrep;
                         aux = double.Parse(avance);
                         if (aux >= 0 && aux <= 50)
                         {
@@ -312,7 +310,6 @@ namespace Indicadores.Controllers
                     }
                     else
                     {
-                        avance = (item2.DetalleCalendario.Where(x => x.avancemesrep != null)).LastOrDefault().avancemesrep;
                         aux = decimal.Parse(avance);
                         if (aux >= 0 && aux <= 50)
                         {
@@ -402,7 +399,6 @@ namespace Indicadores.Controllers
                     }
                     else
                     {
-                        avance = (item2.DetalleCalendario.Where(x => x.avancemesrep != null)).LastOrDefault().avancemesrep;
                         if (avance == "Infinity")
                         {
                             avance = "0";
